@@ -1,0 +1,89 @@
+using FistVR;
+using UnityEngine;
+
+namespace DalteNo
+{
+	public class CannonScrew : FVRInteractiveObject
+	{
+		public override void Awake()
+		{
+			base.Awake();
+			// Starts the screw angle from its current height between TopPoint and BottomPoint,
+			// with the rotation range reversed (y to x).
+			this.m_curRot = Mathf.InverseLerp(this.ScrewMinMaxRot.y, this.ScrewMinMaxRot.x, Mathf.Lerp(this.TopPoint.localPosition.y, this.BottomPoint.localPosition.y, base.transform.localPosition.y));
+		}
+
+		public override void BeginInteraction(FVRViveHand hand)
+		{
+			base.BeginInteraction(hand);
+			this.lastHandRight = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.up);
+		}
+
+		public override void UpdateInteraction(FVRViveHand hand)
+		{
+			base.UpdateInteraction(hand);
+			if (!base.IsHeld)
+			{
+				return;
+			}
+			Vector3 vector = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.up);
+			Vector3 from = Vector3.ProjectOnPlane(this.lastHandRight, base.transform.up);
+			// Signed angle in degrees, about the screw's up axis, between last frame's hand-right
+			// and this frame's. This turns the hand's twist into screw rotation.
+			float num = Mathf.Atan2(Vector3.Dot(base.transform.up, Vector3.Cross(vector, from)), Vector3.Dot(vector, from)) * 57.29578f;
+			this.m_curRot -= num;
+			this.m_curRot = Mathf.Clamp(this.m_curRot, this.ScrewMinMaxRot.x, this.ScrewMinMaxRot.y);
+			Vector3 localEulerAngles = base.transform.localEulerAngles;
+			localEulerAngles.y = this.m_curRot;
+			base.transform.localEulerAngles = localEulerAngles;
+			// Normalised screw position, from 0 at the x limit to 1 at the y limit. It drives the
+			// screw height and the linked object's angle.
+			float t = Mathf.InverseLerp(this.ScrewMinMaxRot.x, this.ScrewMinMaxRot.y, this.m_curRot);
+			if (this.DoesScrewMove)
+			{
+				Vector3 localPosition = base.transform.localPosition;
+				localPosition.y = Mathf.Lerp(this.BottomPoint.localPosition.y, this.TopPoint.localPosition.y, t);
+				base.transform.localPosition = localPosition;
+			}
+			// With MinMaxAngles (0, 20) and t 0.5 the linked object is set to 10 degrees on each
+			// enabled axis.
+			float num2 = Mathf.Lerp(this.MinMaxAngles.x, this.MinMaxAngles.y, t);
+			if (this.ObjectToRotate != null)
+			{
+				Vector3 localEulerAngles2 = this.ObjectToRotate.localEulerAngles;
+				if (this.IsXAxisRot)
+				{
+					localEulerAngles2.x = num2;
+				}
+				if (this.IsYAxisRot)
+				{
+					localEulerAngles2.y = num2;
+				}
+				this.ObjectToRotate.localEulerAngles = localEulerAngles2;
+			}
+			this.lastHandRight = vector;
+		}
+
+		private float m_curRot;
+
+		[Header("Gun Link")]
+		public Transform ObjectToRotate;
+
+		public UnityEngine.Vector2 MinMaxAngles;
+
+		public UnityEngine.Vector2 ScrewMinMaxRot;
+
+		public Transform TopPoint;
+
+		public Transform BottomPoint;
+
+		private Vector3 lastHandRight = Vector3.zero;
+
+		public bool IsXAxisRot = false;
+
+		public bool IsYAxisRot = false;
+
+		[Header("Screw Motion")]
+		public bool DoesScrewMove = true;
+	}
+}

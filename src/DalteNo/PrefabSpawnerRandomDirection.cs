@@ -1,0 +1,32 @@
+using FistVR;
+using OpenScripts2;
+using UnityEngine;
+using Valve.VR.InteractionSystem;
+using System;
+
+namespace DalteNo
+{
+    public class PrefabSpawnerRandomDirection : MonoBehaviour
+    {
+        public GameObject Prefab;
+        public int NumToSpawn = 0;
+
+        private int NumPrefabsSpawned = 0;
+
+        /// <summary>
+        /// Spawns one prefab per frame with a random rotation. Destroy takes effect at the end of
+        /// the frame, so the destroying frame still spawns: NumToSpawn 3 yields 5 instances.
+        /// </summary>
+        private void Update()
+        {
+            if (NumPrefabsSpawned > NumToSpawn)
+            {
+                Destroy(this.gameObject);
+            }
+
+            NumPrefabsSpawned++;
+
+            GameObject g = UnityEngine.Object.Instantiate<GameObject>(this.Prefab, this.transform.position, UnityEngine.Random.rotation);
+        }
+    }
+}

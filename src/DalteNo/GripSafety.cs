@@ -1,7 +1,6 @@
 namespace DalteNo
 {
     using UnityEngine;
-    using BepInEx;
     using FistVR;
 
     /// <summary>

@@ -2,7 +2,6 @@ using FistVR;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Valve.VR;
 
 namespace DalteNo
 {

@@ -2,7 +2,6 @@ using FistVR;
 using OpenScripts2;
 using System.Collections.Generic;
 using UnityEngine;
-using Valve.VR.InteractionSystem;
 using System;
 
 namespace DalteNo

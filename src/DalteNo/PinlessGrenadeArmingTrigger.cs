@@ -1,7 +1,6 @@
 using FistVR;
 using OpenScripts2;
 using UnityEngine;
-using Valve.VR.InteractionSystem;
 
 namespace DalteNo
 {

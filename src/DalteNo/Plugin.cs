@@ -1,7 +1,5 @@
-using BepInEx;
 using FistVR;
 using ModularWorkshop;
-using OtherLoader;
 using UnityEngine;
 using System;
 using System.Reflection.Emit;

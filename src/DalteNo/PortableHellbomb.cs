@@ -3,7 +3,6 @@ using OpenScripts2;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Valve.VR.InteractionSystem;
 
 namespace DalteNo
 {

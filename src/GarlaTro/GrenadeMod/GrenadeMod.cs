@@ -1,11 +1,8 @@
 using System.Collections;
 using UnityEngine;
-using BepInEx;
-using BepInEx.Configuration;
 using System.Collections.Generic;
 using System;
 using FistVR;
-using RootMotion.Dynamics;
 
 namespace GarlaTro.GrenadeMod
 {

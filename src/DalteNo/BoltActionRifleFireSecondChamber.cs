@@ -46,6 +46,7 @@ namespace DalteNo
                 bool barrelStabilised = Gun.IsTwoHandStabilized();
                 bool gripStabilised = Gun.IsForegripStabilized();
                 bool shoulderStabilised = Gun.IsShoulderStabilized();
+                Gun.Recoil(barrelStabilised, gripStabilised, shoulderStabilised, null, 1f);
 
                 var soundEnvironment = GM.CurrentPlayerBody.GetCurrentSoundEnvironment();
 

@@ -8,10 +8,10 @@ namespace DalteNo {
 
         public GameObject GameObjectToDisable;
         /// <summary>
-        /// This runs every frame, so the object is re-enabled each frame.
+        /// Hides the object while the gun's magazine is a belt box, and shows it otherwise.
         /// </summary>
         private void Update() {
-            GameObjectToDisable.SetActive(true);
+            GameObjectToDisable.SetActive(Firearm.Magazine == null || !Firearm.Magazine.IsBeltBox);
         }
     }
 }

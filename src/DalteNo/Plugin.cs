@@ -393,7 +393,8 @@ namespace DalteNo
                             bool b = Gun.IsTwoHandStabilized();
                             bool b2 = Gun.IsForegripStabilized();
                             bool b3 = Gun.IsShoulderStabilized();
-                            Gun.PlayAudioAsHandling(FireSound, MuzzlePoint.localPosition);
+                            Gun.Recoil(b, b2, b3, null, 1f);
+                            Gun.PlayAudioAsHandling(FireSound, MuzzlePoint.position);
                             Chamber.SetRound(null);
                         }
                     }

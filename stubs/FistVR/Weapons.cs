@@ -39,6 +39,13 @@ namespace FistVR
         {
             return FireSelector_Modes[m_fireSelectorMode].ModeType == FireSelectorModeType.Safe;
         }
+
+        // The held gun reads its trigger.
+        public override void UpdateInteraction(FVRViveHand hand)
+        {
+            base.UpdateInteraction(hand);
+            m_triggerFloat = hand.Input.TriggerFloat;
+        }
     }
 
     public class ClosedBolt : FVRInteractiveObject

@@ -8,9 +8,9 @@ namespace DalteNo
 		public override void Awake()
 		{
 			base.Awake();
-			// Starts the screw angle from its current height between TopPoint and BottomPoint,
-			// with the rotation range reversed (y to x).
-			this.m_curRot = Mathf.InverseLerp(this.ScrewMinMaxRot.y, this.ScrewMinMaxRot.x, Mathf.Lerp(this.TopPoint.localPosition.y, this.BottomPoint.localPosition.y, base.transform.localPosition.y));
+			// Starts the screw angle at the share of its height from BottomPoint to TopPoint, the
+			// inverse of UpdateInteraction.
+			this.m_curRot = Mathf.Lerp(this.ScrewMinMaxRot.x, this.ScrewMinMaxRot.y, Mathf.InverseLerp(this.BottomPoint.localPosition.y, this.TopPoint.localPosition.y, base.transform.localPosition.y));
 		}
 
 		public override void BeginInteraction(FVRViveHand hand)

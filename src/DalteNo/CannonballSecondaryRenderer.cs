@@ -7,9 +7,8 @@ namespace DalteNo
 	{
 		private void Update()
 		{
-			// Hides the extra renderer while the cannonball is set to turn off renderers but has
-			// not done so yet.
-			if (this.Cannonball.TurnsOffRends && !this.Cannonball.hasTurnedOffRends)
+			// Hides the extra renderer once the cannonball has turned off its own renderers.
+			if (this.Cannonball.TurnsOffRends && this.Cannonball.hasTurnedOffRends)
 			{
 				this.Rend.enabled = false;
 			}

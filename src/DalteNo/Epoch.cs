@@ -127,7 +127,7 @@ namespace DalteNo
             }
 
             // Handle charging/firing
-            if (!IsAltHeld && m_triggerFloat >= TriggerBreakPoint)
+            if (!IsAltHeld && m_triggerFloat >= TriggerBreakPoint && HasStartedCharging)
             {
                 float timeHeld = Time.time - TriggerHeldStartTime;
 
@@ -238,11 +238,11 @@ namespace DalteNo
             //icnstantiate bolt
             if (IsChargedToPowerful) //charged, fire normal, powerful bolt
             {
-                boltInstance = Instantiate(UnchargedBolt, GetMuzzle().position, GetMuzzle().rotation);
+                boltInstance = Instantiate(ChargedBolt, GetMuzzle().position, GetMuzzle().rotation);
             }
             if (IsChargedToPowerful == false) //uncharged, fireweaker bolt
             {
-                boltInstance = Instantiate(ChargedBolt, GetMuzzle().position, GetMuzzle().rotation);
+                boltInstance = Instantiate(UnchargedBolt, GetMuzzle().position, GetMuzzle().rotation);
             }
 
             //pull yup projectile
@@ -261,11 +261,15 @@ namespace DalteNo
             Recoil(twoHands, hasTrigger, foregripStabilized);
             m_pool_shot.PlayClip(AudioClipSet.Shots_Main, MuzzlePos.position);
             m_pool_tail.PlayClipPitchOverride(SM.GetTailSet(TailClass, GM.CurrentPlayerBody.GetCurrentSoundEnvironment()), GetMuzzle().position, AudioClipSet.TailPitchMod_Main);
-            // With infinite ammo the round is given back by raising the cell count.
-            if (GM.CurrentSceneSettings.IsAmmoInfinite || GM.CurrentPlayerBody.IsInfiniteAmmo)
+            // Each shot takes one round from the cell; with infinite ammo it is given back.
+            EpochMagazine magazine = (EpochMagazine)Magazine;
+            if (magazine != null)
             {
-                EpochMagazine magazine = (EpochMagazine)Magazine;
-                magazine.NumOfRoundsRemaining += 1;
+                magazine.NumOfRoundsRemaining -= 1;
+                if (GM.CurrentSceneSettings.IsAmmoInfinite || GM.CurrentPlayerBody.IsInfiniteAmmo)
+                {
+                    magazine.NumOfRoundsRemaining += 1;
+                }
             }
 
             //reset "start charging"

@@ -6,7 +6,7 @@ namespace DalteNo
 {
     /// <summary>
     /// Spins SpinningBarrels at SpinRate while the trigger is past TriggerDeadzone, then slows them
-    /// linearly after release.
+    /// linearly after release or once the gun is no longer held.
     /// </summary>
     public class FirearmSpinnyBarrels : MonoBehaviour // really though i just want it to start and stop spinning at the right rate, not like jam o matic
     {
@@ -65,15 +65,19 @@ namespace DalteNo
                     TriggerPulled = false;
                 }
             }
+            else
+            {
+                TriggerPulled = false; // a dropped gun slows down as after a release
+            }
 
             //if the trigger is not pulled, keep spinning while decelerating
             if (TriggerPulled == false)
             {
                 if (currentSpinSpeed > 0)
                 {
-                    // DecelerationRate comes off in degrees per second each second. Example:
-                    // SpinRate 360 at 0.5 takes 720s to stop.
-                    currentSpinSpeed -= (DecelerationRate * Time.deltaTime);
+                    // DecelerationRate is the share of SpinRate taken off each second. Example:
+                    // at 0.5 a full spin stops in 2s.
+                    currentSpinSpeed -= (DecelerationRate * SpinRate * Time.deltaTime);
                     if (currentSpinSpeed < 0)
                     {
                         currentSpinSpeed = 0;

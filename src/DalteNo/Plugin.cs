@@ -199,6 +199,20 @@ namespace DalteNo
             base.FVRUpdate();
             m_timeHeld += Time.deltaTime;
 
+            // The hinge state is read every frame, so IsInteractable sees the gun open before the
+            // chamber has ever moved.
+            if (BOWeapon != null)
+            {
+                if (!BOWeapon.m_isLatched)
+                {
+                    BOWeaponHingeOpen = true;
+                }
+                else
+                {
+                    BOWeaponHingeOpen = false;
+                }
+            }
+
             // The chamber moves at 1 unit per second in local Z. A 0.1 slide therefore takes about
             // 0.1 s.
             if (Mathf.Abs(m_curZ - m_tarZ) > 0.001f)
@@ -259,24 +273,6 @@ namespace DalteNo
                 {
                     SM.PlayGenericSound(this.AudEvent_ShellInStart, base.transform.position);
                 }
-
-
-
-                // The hinge state updates only while the chamber is moving. IsInteractable can see
-                // a stale value until the next slide.
-                if (BOWeapon != null)
-                {
-                    if (!BOWeapon.m_isLatched)
-                    {
-                        BOWeaponHingeOpen = true;
-                    }
-                    else
-                    {
-                        BOWeaponHingeOpen = false;
-                    }
-                }
-
-
             }
         }
 

@@ -107,6 +107,13 @@ namespace FistVR
         public float TriggerFiringThreshold;
         public bool HasMagReleaseButton;
 
+        // The game's receiver reads the holding hand's trigger.
+        public override void UpdateInteraction(FVRViveHand hand)
+        {
+            base.UpdateInteraction(hand);
+            m_triggerFloat = hand.Input.TriggerFloat;
+        }
+
         public void ReleaseMag()
         {
             EjectMag();

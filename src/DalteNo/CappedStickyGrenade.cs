@@ -322,6 +322,11 @@ namespace DalteNo
 				this.wasHeld = true;
 				this.canStick = true;
 				this.isSticking = false;
+				if (this.parentObject != null && this.parentObject.GetComponent<CSGDestroyNotifier>() != null)
+				{
+					this.parentObject.GetComponent<CSGDestroyNotifier>().OnDestroyed -= this.OnDestroyUnstickGrenade;
+				}
+				this.parentObject = null;
 				FixedJoint component = base.GetComponent<FixedJoint>();
 				if (component != null)
 				{
@@ -367,7 +372,7 @@ namespace DalteNo
 			if (this.m_isArmed)
 			{
 				this.m_fuseTime -= Time.deltaTime;
-				if (this.m_fuseTime < this.ActivateParticlesWhenFuseHits && !this.HasActivatedParticles)
+				if (this.UsesArmedPfx && this.m_fuseTime < this.ActivateParticlesWhenFuseHits && !this.HasActivatedParticles)
 				{
 					this.HasActivatedParticles = true;
 					foreach (ParticleSystem particleSystem in this.Pfx)
@@ -375,7 +380,7 @@ namespace DalteNo
 						particleSystem.Play();
 					}
 				}
-				if (this.m_fuseTime < this.ActivateSoundsWhenFuseHits && !this.HasPlayedArmedSounds)
+				if (this.PlaysSoundWhileArmed && this.m_fuseTime < this.ActivateSoundsWhenFuseHits && !this.HasPlayedArmedSounds)
 				{
 					this.HasPlayedArmedSounds = true;
 					this.ArmedSounds.Play();

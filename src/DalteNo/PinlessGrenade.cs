@@ -125,6 +125,10 @@ namespace DalteNo
             {
                 this.ReadoutText.text = FuzeTimes[FuzeTimeIndex].ToString("F1") + "s";
             }
+            if (this.FuseOnSpawn)
+            {
+                this.ActivateFuse();
+            }
         }
 
         /// <summary>

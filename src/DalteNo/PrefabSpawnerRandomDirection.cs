@@ -13,14 +13,15 @@ namespace DalteNo
         private int NumPrefabsSpawned = 0;
 
         /// <summary>
-        /// Spawns one prefab per frame with a random rotation. Destroy takes effect at the end of
-        /// the frame, so the destroying frame still spawns: NumToSpawn 3 yields 5 instances.
+        /// Spawns one prefab per frame with a random rotation, NumToSpawn in all, then destroys
+        /// itself.
         /// </summary>
         private void Update()
         {
-            if (NumPrefabsSpawned > NumToSpawn)
+            if (NumPrefabsSpawned >= NumToSpawn)
             {
                 Destroy(this.gameObject);
+                return;
             }
 
             NumPrefabsSpawned++;

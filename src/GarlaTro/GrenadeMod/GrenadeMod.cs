@@ -127,6 +127,11 @@ namespace GarlaTro.GrenadeMod
                     wasHeld = true;
                     canStick = true;
                     isSticking = false; // Ensure the grenade isn't unjointed when picked up
+                    if (parentObject != null && parentObject.GetComponent<DestroyNotifier>() != null)
+                    {
+                        parentObject.GetComponent<DestroyNotifier>().OnDestroyed -= OnDestroyUnstickGrenade;
+                    }
+                    parentObject = null; // The old surface no longer holds this grenade
 
                     // Unstick the grenade when picked up
                     FixedJoint stuckJoint = this.GetComponent<FixedJoint>();
@@ -317,10 +322,8 @@ namespace GarlaTro.GrenadeMod
                                     {
                                         notifier = parentObject.AddComponent<DestroyNotifier>();
                                     }
-                                    // The handler is added again on every stick to the same
-                                    // object. Each added subscription is removed by a separate -=
-                                    // call, so several sticks to one object can leave extra
-                                    // handlers behind.
+                                    // Pickup removes this handler again, so only the surface
+                                    // the grenade is stuck to now holds one.
                                     notifier.OnDestroyed += OnDestroyUnstickGrenade;
                                 }
                             }

@@ -845,9 +845,8 @@ namespace DalteNo
     
         public void Fire()
         {
-            // An empty or spent current chamber makes this a no-op, and CurrentChamber does not
-            // advance. Later trigger pulls keep landing on that same chamber and never move on to
-            // loaded ones.
+            // An empty or spent current chamber fires nothing, but CurrentChamber still advances,
+            // so the next pull lands on the next chamber.
             if (this.CommandoChambers[this.CurrentChamber].IsFull && !this.CommandoChambers[this.CurrentChamber].IsSpent)
             {
                 if (UsesMovingPartSystem == true)
@@ -899,13 +898,13 @@ namespace DalteNo
                     this.EnableIfCorrespondingChamberIsSpent[this.CurrentChamber].SetActive(true);
                     this.DisableIfCorrespondingChamberIsSpent[this.CurrentChamber].SetActive(false);
                 }
-                // CurrentChamber wraps to 0 after the last chamber. With 3 chambers the firing
-                // order is 0, 1, 2, 0.
-                this.CurrentChamber++;
-                if (this.CurrentChamber >= this.CommandoChambers.Length)
-                {
-                    this.CurrentChamber = 0;
-                }
+            }
+            // CurrentChamber wraps to 0 after the last chamber. With 3 chambers the firing
+            // order is 0, 1, 2, 0.
+            this.CurrentChamber++;
+            if (this.CurrentChamber >= this.CommandoChambers.Length)
+            {
+                this.CurrentChamber = 0;
             }
         }
     
@@ -964,10 +963,10 @@ namespace DalteNo
                             var Weapon = Trigger.Weapon;
                             if (Weapon.RoundType == Loader.RoundType)
                             {
-                                // Rounds transfer only while the hinge reads Closed. Chambers that
+                                // Rounds transfer only while the hinge reads Open. Chambers that
                                 // are already full are skipped, so touching the trigger again only
                                 // fills the empty ones.
-                                if (Trigger.Hinge.m_hingeState == Flaregun.HingeState.Closed)
+                                if (Trigger.Hinge.m_hingeState == Flaregun.HingeState.Open)
                                 {
                                     for (int i = 0; i < Weapon.CommandoChambers.Length; i++)
                                     {
@@ -978,13 +977,10 @@ namespace DalteNo
                                             // the next round the loader gives up, until the loader
                                             // is empty or every chamber is full.
                                             var round = Loader.RemoveRound(0);
-                                            // Mathf.Clamp takes (value, min, max), so here the
-                                            // value is 0, the lower bound is DisplayBullets.Length
-                                            // - 1 and the upper bound is i. For i = 0 this gives
-                                            // 0, and for i >= 1 with four display bullets it gives
-                                            // 3. Each chamber therefore does not get display
-                                            // bullet i.
-                                            Transform t = Loader.DisplayBullets[Mathf.Clamp(0, Loader.DisplayBullets.Length - 1, i)].transform;
+                                            // Each chamber i comes from display bullet i, clamped
+                                            // to the last one when there are more chambers than
+                                            // display bullets.
+                                            Transform t = Loader.DisplayBullets[Mathf.Clamp(i, 0, Loader.DisplayBullets.Length - 1)].transform;
                                             Weapon.CommandoChambers[i].Autochamber(round.LR_Class, t.position, t.rotation);
                                             Weapon.PlayAudioEvent(FirearmAudioEventType.ShutterClosed);
                                         }

@@ -218,6 +218,7 @@ namespace FistVR
         public bool IsAccessible;
         public float ChamberVelocityMultiplier = 1f;
         public FVRFireArmRound m_round;
+        public Vector3 LoadedFrom;
 
         public FVRFireArmRound GetRound()
         {
@@ -254,9 +255,11 @@ namespace FistVR
             SetRound(round);
         }
 
+        // The game brings the round in from fromPos; the chamber keeps that point in LoadedFrom.
         public void Autochamber(FireArmRoundClass roundClass, Vector3 fromPos, Quaternion fromRot)
         {
             Autochamber(roundClass);
+            LoadedFrom = fromPos;
         }
 
         // Empties the chamber; its round is set loose at pos and returned (null if it was empty).

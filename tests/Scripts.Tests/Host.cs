@@ -124,5 +124,13 @@ namespace Scripts.Tests
             hand.Input.TriggerDown = false;
             hand.Input.TriggerFloat = 0f;
         }
+
+        // One frame with the given input (buttons down on that frame), then the hand at rest.
+        public static void Tap(FVRViveHand hand, HandInput input)
+        {
+            hand.Input = input;
+            Run();
+            hand.Input = new HandInput();
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace DalteNo
 						FVRLoadedRound round = this.Loader.RemoveRound(0);
 						// Clamp keeps the display index in range when there are more barrels than
 						// display bullets, e.g. 3 barrels and 2 bullets use indices 0, 1, 1.
-						Transform transform = this.Loader.DisplayBullets[Mathf.Clamp(0, this.Loader.DisplayBullets.Length - 1, i)].transform;
+						Transform transform = this.Loader.DisplayBullets[Mathf.Clamp(i, 0, this.Loader.DisplayBullets.Length - 1)].transform;
 						weapon.Barrels[i].Chamber.Autochamber(round.LR_Class, transform.position, transform.rotation);
 						weapon.PlayAudioEvent((FirearmAudioEventType)20, 1f);
 					}

@@ -80,6 +80,27 @@ namespace DalteNo {
 
         public void HandleBurstMode(){
             MountL.gameObject.SetActive(false);
+            // A press charges for ChargeTime; then a burst starts in automatic, and ShotFired ends it.
+            if (curChargeTime > 0) {
+                curChargeTime -= Time.deltaTime;
+                if (curChargeTime <= 0) {
+                    isBursting = true;
+                    ShotsFired = 0;
+                    ModeSwap();
+                }
+                return;
+            }
+            FVRViveHand hand = Shotgun.m_hand;
+            if (hand == null || Shotgun.IsAltHeld || isBursting) {
+                return;
+            }
+            if ((hand.IsInStreamlinedMode && hand.Input.AXButtonDown) || (!hand.IsInStreamlinedMode && hand.Input.TouchpadDown && hand.Input.TouchpadAxes.magnitude > 0.2f && Vector2.Angle(hand.Input.TouchpadAxes, Vector2.down) <= 45f)) {
+                curChargeTime = ChargeTime;
+                SM.PlayCoreSound(FVRPooledAudioType.NextShotToggle, ChargeSound, transform.position);
+                foreach (GameObject indicator in Indicators) {
+                    indicator.SetActive(true);
+                }
+            }
         }
 
         public void HandleLauncherMode() {
@@ -155,6 +176,10 @@ namespace DalteNo {
                         if (ShotsFired > 2) {
                             isBursting = false;
                             ModeSwap();
+                            SM.PlayCoreSound(FVRPooledAudioType.NextShotToggle, BurstOffSound, transform.position);
+                            foreach (GameObject indicator in Indicators) {
+                                indicator.SetActive(false);
+                            }
                         }
                         else {
                             return;

@@ -218,6 +218,8 @@ namespace FistVR
         public bool IsAccessible;
         public float ChamberVelocityMultiplier = 1f;
         public FVRFireArmRound m_round;
+        // Where the last round chambered with a start position was brought in from.
+        public Vector3 AutochamberedFrom;
 
         public FVRFireArmRound GetRound()
         {
@@ -257,6 +259,7 @@ namespace FistVR
         public void Autochamber(FireArmRoundClass roundClass, Vector3 fromPos, Quaternion fromRot)
         {
             Autochamber(roundClass);
+            AutochamberedFrom = fromPos;
         }
 
         // Empties the chamber; its round is set loose at pos and returned (null if it was empty).

@@ -423,12 +423,10 @@ namespace Scripts.Tests
                 Assert.Equal((!pressed, pressed ? -0.01f : 0f), (gun.Magazine.IsExtractable, cut.Button.localPosition.y));
             }
             Host.Grab(hand, gun.Handle);
-            hand.Input.TouchpadPressed = true;
             hand.Input.TouchpadAxes = Down;
-            Pressed(true);
-            hand.Input.TouchpadPressed = false;
             Pressed(false);
             hand.Input.TouchpadPressed = true;
+            Pressed(true);
             gun.Handle.EndInteraction(hand);
             Pressed(false);
         }

@@ -11,13 +11,6 @@ namespace Scripts.Tests
 {
     public class ChargeWeaponTests
     {
-        public class Spawned : MonoBehaviour
-        {
-            public static int Count;
-
-            void Awake() => Count++;
-        }
-
         static T P<T>(Component parent) where T : Component => Host.Make<T>(parent.transform);
 
         static void Hold(FVRViveHand hand, float seconds)
@@ -56,8 +49,7 @@ namespace Scripts.Tests
             g.UnsafeIndicator = Host.Point(g.transform).gameObject;
             g.ChargingClip = new AudioEvent();
             g.FullyChargedClip = new AudioEvent();
-            g.SelfDestructPrefabs = new[] { new GameObject("Boom", typeof(Spawned)) };
-            Spawned.Count = 0;
+            g.SelfDestructPrefabs = new[] { Host.Prefab("Boom") };
             return Host.On(g);
         }
 
@@ -109,7 +101,7 @@ namespace Scripts.Tests
             g.Chamber.Autochamber(FireArmRoundClass.Default);
             Hold(hand, 3.1f);
             Assert.True(g == null);
-            Assert.Equal(1, Spawned.Count);
+            Assert.Single(Spawned.All);
             Assert.Null(hand.CurrentInteractable);
         }
 

@@ -11,34 +11,7 @@ namespace Scripts.Tests
 {
     public class GrenadeTests
     {
-        // On every prefab: each clone records itself when it wakes.
-        public class Spawned : MonoBehaviour
-        {
-            public static readonly List<Spawned> All = new List<Spawned>();
-
-            void Awake() => All.Add(this);
-        }
-
-        static Transform shelf;
-
-        static FVRViveHand Scene()
-        {
-            FVRViveHand hand = Host.Scene();
-            Spawned.All.Clear();
-            shelf = new GameObject("Prefabs").transform;
-            shelf.gameObject.SetActive(false);
-            return hand;
-        }
-
-        // A prefab asset: on an inactive shelf, so only its clones wake.
-        static GameObject Prefab(string name)
-        {
-            GameObject go = Host.Point(shelf, 0f, name).gameObject;
-            go.AddComponent<Spawned>();
-            return go;
-        }
-
-        static List<GameObject> Boom() => new List<GameObject> { Prefab("Boom").AddComponent<Explosion>().gameObject };
+        static List<GameObject> Boom() => new List<GameObject> { Host.Prefab("Boom").AddComponent<Explosion>().gameObject };
 
         static string Spawns() => string.Join(",", Spawned.All.Select(s => s.name.Replace("(Clone)", "")));
 
@@ -77,7 +50,7 @@ namespace Scripts.Tests
         [Fact]
         public void PinlessGrenade_HeldInputCyclesFuseArmsAndGoesOffWithHoldersIff()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             GM.CurrentPlayerBody.PlayerIFF = 3;
             PinlessGrenade g = Host.On(Pinless());
             Host.Grab(hand, g);
@@ -107,7 +80,7 @@ namespace Scripts.Tests
         [Fact]
         public void PinlessGrenadeArmingTrigger_ArmsOrCyclesFuseWhileUnarmed_DamageSetsOffArmed()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             PinlessGrenade g = Pinless();
             PinlessGrenadeArmingTrigger arm = Child<PinlessGrenadeArmingTrigger>(g), fuse = Child<PinlessGrenadeArmingTrigger>(g);
             arm.Grenade = fuse.Grenade = g;
@@ -129,7 +102,7 @@ namespace Scripts.Tests
         [Fact]
         public void PinlessGrenade_FuseOnSpawnRandomFuseEngagesSmokeAndStays()
         {
-            Scene();
+            Host.Scene();
             PinlessGrenade g = Pinless();
             g.FuseOnSpawn = true;
             g.UseBetterVarTimeFuse = false;
@@ -149,7 +122,7 @@ namespace Scripts.Tests
         [Fact]
         public void PinlessGrenade_ImpactFuseGoesOffOnCollisionOnlyAfterFastFlight()
         {
-            Scene();
+            Host.Scene();
             PinlessGrenade g = Pinless();
             g.FuseOnSpawn = g.HasImpactFuse = true;
             Host.On(g).RootRigidbody.velocity = new Vector3(0f, 0f, 10f);
@@ -166,7 +139,7 @@ namespace Scripts.Tests
         [Fact]
         public void PinlessGrenade_LeftHandMirrorsPoseOnceAndRightHandRestoresIt()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             PinlessGrenade g = Pinless();
             g.PoseOverride.localRotation = Quaternion.Euler(0f, 30f, 0f);
             Host.On(g);
@@ -191,10 +164,10 @@ namespace Scripts.Tests
             g.FuseTime = 2f;
             g.SpawnOnSplode = Boom();
             g.UsesStagedDetonation = true;
-            g.DetonationStages = new[] { new CappedStickyGrenade.CSGDetonationStage { PrefabToSpawn = new[] { Prefab("Stage") }, FireWhenFuseHits = 1.1f } };
+            g.DetonationStages = new[] { new CappedStickyGrenade.CSGDetonationStage { PrefabToSpawn = new[] { Host.Prefab("Stage") }, FireWhenFuseHits = 1.1f } };
             g.UsesCapSystem = true;
             g.DummyCap = Host.Point(g.transform).gameObject;
-            g.CapPrefab = Prefab("Cap");
+            g.CapPrefab = Host.Prefab("Cap");
             g.CapPrefabSpawnPos = Host.Point(g.transform, 0.1f);
             g.UsesArmedPfx = g.PlaysSoundWhileArmed = true;
             g.Pfx = new[] { Child<ParticleSystem>(g) };
@@ -209,7 +182,7 @@ namespace Scripts.Tests
         [Fact]
         public void CappedStickyGrenade_CapArmsAndFuseRunsEffectsAndStagesToExplosion()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             GM.CurrentPlayerBody.PlayerIFF = 2;
             CappedStickyGrenade g = Host.On(Capped(out CSGCapTrigger cap));
             Host.Grab(hand, g);
@@ -234,7 +207,7 @@ namespace Scripts.Tests
         [Fact]
         public void CappedStickyGrenade_WithArmedEffectsOffGoesOffWithoutThem()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             CappedStickyGrenade g = Capped(out CSGCapTrigger cap);
             g.UsesArmedPfx = g.PlaysSoundWhileArmed = false;
             g.ArmedSounds = null;
@@ -249,7 +222,7 @@ namespace Scripts.Tests
         [Fact]
         public void CappedStickyGrenade_SticksArmedAndLetsGoOnPickUpOrWhenSurfaceGoes()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             CappedStickyGrenade g = Host.On(Capped(out CSGCapTrigger cap));
             Collider wall = Wall(false), crate = Wall(true);
             Hit(g, g.stickyCollider, wall);
@@ -300,7 +273,7 @@ namespace Scripts.Tests
         [Fact]
         public void GrenadeMod_PinPullCooksReleasesLeverEndsMeleeThenFastThrowSound()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             GrenadeMod m = Mod(out PinnedGrenade pin);
             m.activateLeverOnPinPull = pin.MP.IsMeleeWeapon = true;
             Host.On(pin);
@@ -326,7 +299,7 @@ namespace Scripts.Tests
         [Fact]
         public void GrenadeMod_SticksOncePinIsOutAndLeavesOldSurfaceOnPickUp()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             GrenadeMod m = Mod(out PinnedGrenade pin);
             Host.On(pin);
             Collider wall = Wall(false), crate = Wall(true);
@@ -365,7 +338,7 @@ namespace Scripts.Tests
         [Fact]
         public void GrenadeFuseTimeReadout_CyclesFuseUntilLeverThenShowsFuseLeftAndQuickerTicks()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             PinnedGrenade g = Pinned();
             GrenadeFuseTimeReadout r = Child<GrenadeFuseTimeReadout>(g);
             r.Grenade = g;
@@ -406,7 +379,7 @@ namespace Scripts.Tests
         [Theory, InlineData(true), InlineData(false)]
         public void GrenadeParticlesIfArmed_EffectsRunFromLeverToExplosion(bool leverOnPin)
         {
-            Scene();
+            Host.Scene();
             GrenadeParticlesIfArmed p = Particles();
             p.ReleaseLeverOnPinPull = leverOnPin;
             Host.Run();
@@ -425,7 +398,7 @@ namespace Scripts.Tests
         [Fact]
         public void GrenadeTouchpadArm_HeldDownOnTouchpadOrAxPopsRingsAndReleasesLever()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             PinnedGrenade[] g = { Pinned(), Pinned() };
             foreach (PinnedGrenade x in g)
             {
@@ -449,7 +422,7 @@ namespace Scripts.Tests
         [Fact]
         public void PortableHellbomb_TriggerArmsCountdownThenExplosionAndBombGoes()
         {
-            FVRViveHand hand = Scene();
+            FVRViveHand hand = Host.Scene();
             PortableHellbomb b = Host.Make<PortableHellbomb>();
             b.FuseTime = 3f;
             b.Animator = b.Add<Animator>();
@@ -476,7 +449,7 @@ namespace Scripts.Tests
         [Fact]
         public void DemonadeProximityDetonate_ExplodesPartsOnTheirContactLayerOnlyAfterDelay()
         {
-            Scene();
+            Host.Scene();
             DemonadeProximityDetonate d = Host.Make<DemonadeProximityDetonate>();
             d.ActivationDelay = 0.5f;
             d.Demonade = d.Add<MF2_Demonade>();
@@ -502,7 +475,7 @@ namespace Scripts.Tests
         [Fact]
         public void StickyGrenadeProjectileAddon_StickSwapsFlightSoundForEffectsThenExplodes()
         {
-            Scene();
+            Host.Scene();
             StickyGrenadeProjectileAddon a = Host.Make<StickyGrenadeProjectileAddon>();
             a.Stickybomb = a.Add<MF2_StickyBomb>();
             a.Demonade = a.Add<MF2_Demonade>();
@@ -527,7 +500,7 @@ namespace Scripts.Tests
         [Fact]
         public void SmokeSolidEmitterTimeDelay_EngagesEmittersAfterDelay()
         {
-            Scene();
+            Host.Scene();
             SmokeSolidEmitterTimeDelay s = Host.Make<SmokeSolidEmitterTimeDelay>();
             s.TimeDelay = 0.5f;
             s.Emitters = new[] { Child<SmokeSolidEmitter>(s), Child<SmokeSolidEmitter>(s) };
@@ -541,9 +514,9 @@ namespace Scripts.Tests
         [Fact]
         public void PrefabSpawnerRandomDirection_SpawnsNumToSpawnOneAFrameThenGoes()
         {
-            Scene();
+            Host.Scene();
             PrefabSpawnerRandomDirection s = Host.Make<PrefabSpawnerRandomDirection>();
-            s.Prefab = Prefab("Shard");
+            s.Prefab = Host.Prefab("Shard");
             s.NumToSpawn = 3;
             Host.On(s);
             Host.Run();
@@ -557,7 +530,7 @@ namespace Scripts.Tests
         [Fact]
         public void TurretSelfDestruct_SmokesAfterItsTimeAndKillsTurretAtMaxLifetime()
         {
-            Scene();
+            Host.Scene();
             TurretSelfDestruct t = Host.Make<TurretSelfDestruct>();
             t.Turret = t.Add<AutoMeater>();
             t.SmokeParticleSystem = Host.Point(t.transform);
@@ -576,7 +549,7 @@ namespace Scripts.Tests
         [Fact]
         public void TurretSpinnyBarrels_SpinFasterWhileFiringWithLoopAndSpinDownSounds()
         {
-            Scene();
+            Host.Scene();
             TurretSpinnyBarrels s = Host.Make<TurretSpinnyBarrels>();
             s.Turret = s.Add<AutoMeater>();
             s.SpinnyThing = Host.Point(s.transform).gameObject;

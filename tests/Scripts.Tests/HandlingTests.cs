@@ -305,41 +305,31 @@ namespace Scripts.Tests
             Assert.Equal(Vector2.zero, m.Head.materials[2].mainTextureOffset);
         }
 
-        class Cloud : MonoBehaviour
-        {
-            public static readonly List<Vector3> Spawned = new List<Vector3>();
-
-            void Awake() => Spawned.Add(transform.position);
-        }
-
         [Fact]
         public void PixelGunMedkit_SpawnsHealCloudThenCoolsDown()
         {
             FVRViveHand hand = Host.Scene();
-            Cloud.Spawned.Clear();
             PixelGunMedkit kit = Host.Make<PixelGunMedkit>();
             kit.transform.position = Vector3.one;
             kit.CooldownText = kit.Add<Text>();
             kit.CooldownDuration = 0.1f;
             kit.HealSound = new AudioEvent();
-            GameObject assets = new GameObject("Assets");
-            assets.SetActive(false);
-            kit.HealCloudPrefab = Host.Make<Cloud>(assets.transform).gameObject;
+            kit.HealCloudPrefab = Host.Prefab("Cloud");
             Host.On(kit);
             Press(hand, Vector2.up);
             Host.Grab(hand, kit);
             Press(hand, Vector2.down);
-            Assert.Empty(Cloud.Spawned);
+            Assert.Empty(Spawned.All);
             Press(hand, Vector2.up);
-            Assert.Equal(new[] { Vector3.one }, Cloud.Spawned);
+            Assert.Equal(new[] { Vector3.one }, Spawned.All.Select(c => c.transform.position));
             Assert.Equal(FVRPooledAudioType.Extinguisher, SM.Played.Single(s => s.Event == kit.HealSound).Type);
             Assert.Equal("0.1", kit.CooldownText.text);
             Press(hand, Vector2.up);
-            Assert.Single(Cloud.Spawned);
+            Assert.Single(Spawned.All);
             Host.Run(5);
             Assert.Null(kit.CooldownText.text);
             Press(hand, Vector2.up);
-            Assert.Equal(2, Cloud.Spawned.Count);
+            Assert.Equal(2, Spawned.All.Count);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FistVR;
 using UnityEngine;
 using Xunit;
@@ -7,16 +8,29 @@ using Xunit;
 
 namespace Scripts.Tests
 {
+    // On every prefab made by Host.Prefab: each clone notes itself when it wakes.
+    public class Spawned : MonoBehaviour
+    {
+        public static readonly List<Spawned> All = new List<Spawned>();
+
+        void Awake() => All.Add(this);
+    }
+
     // The host's part: a scene with the game's managers and two hands, prefabs built the way the
     // inspector would set them up, frames run.
     public static class Host
     {
+        static Transform shelf;
+
         // A new scene; returns the right hand (its OtherHand is the left one).
         public static FVRViveHand Scene()
         {
             StandIn.Reset();
             SM.Played.Clear();
             BallisticProjectile.Fired.Clear();
+            Spawned.All.Clear();
+            shelf = new GameObject("Prefabs").transform;
+            shelf.gameObject.SetActive(false);
             new GameObject("GM").AddComponent<GM>();
             GM.CurrentSceneSettings = new FVRSceneSettings();
             GM.CurrentPlayerBody = new FVRPlayerBody();
@@ -44,6 +58,14 @@ namespace Scripts.Tests
                 go.transform.SetParent(parent, false);
             }
             return go.AddComponent<T>();
+        }
+
+        // A prefab asset: on an inactive shelf, so only its clones wake.
+        public static GameObject Prefab(string name = "Prefab")
+        {
+            GameObject go = Point(shelf, 0f, name).gameObject;
+            go.AddComponent<Spawned>();
+            return go;
         }
 
         public static T Add<T>(this Component c) where T : Component

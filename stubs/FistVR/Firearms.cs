@@ -218,7 +218,6 @@ namespace FistVR
         public bool IsAccessible;
         public float ChamberVelocityMultiplier = 1f;
         public FVRFireArmRound m_round;
-        // Where the last round chambered with a start position was brought in from.
         public Vector3 LoadedFrom;
 
         public FVRFireArmRound GetRound()

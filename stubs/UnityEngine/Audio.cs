@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length;
     }
 
     public class AudioSource : Behaviour
@@ -14,7 +13,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
-        public bool loop;
         public float time;
         // Set by Play, cleared by Stop and Pause; the host clears it when a clip would have ended.
         public bool isPlaying;

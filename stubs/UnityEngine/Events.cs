@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's UnityEvent: a plain list of listeners, not the engine.
-using System.Collections.Generic;
+// Stand-in for the Unity engine's UnityEvent: the type only, not the engine.
 
 namespace UnityEngine.Events
 {
@@ -7,14 +6,5 @@ namespace UnityEngine.Events
 
     public class UnityEvent
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
-        public void Invoke()
-        {
-            foreach (UnityAction a in listeners.ToArray()) a();
-        }
     }
 }

@@ -14,20 +14,9 @@ namespace UnityEngine
         public virtual string name { get => _name; set => _name = value; }
 
         public static void Destroy(Object obj, float t = 0f) => StandIn.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => StandIn.DestroyNow(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)StandIn.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)StandIn.Clone(original, parent, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)StandIn.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)StandIn.Clone(original, parent, position, rotation);
-        public static Object Instantiate(Object original) => StandIn.Clone(original, null, null, null);
-        public static Object Instantiate(Object original, Transform parent) => StandIn.Clone(original, parent, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            StandIn.Clone(original, null, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            StandIn.Clone(original, parent, position, rotation);
 
         // Like Unity: a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b)
@@ -37,7 +26,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
         public override bool Equals(object o) => o is Object x ? this == x : o is null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
@@ -52,15 +40,10 @@ namespace UnityEngine
         public override string name { get => go.name; set => go.name = value; }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            go.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => go.SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -85,20 +68,6 @@ namespace UnityEngine
         internal bool awake, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => StandIn.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => StandIn.StopCoroutines(this, null);
-
-        public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => StandIn.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => StandIn.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => StandIn.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => StandIn.IsInvoking(this, methodName);
-    }
-
-    public enum SendMessageOptions
-    {
-        RequireReceiver,
-        DontRequireReceiver
     }
 
     public sealed class GameObject : Object
@@ -150,13 +119,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var l = new List<T>();
@@ -196,7 +158,7 @@ namespace UnityEngine
         }
 
         // Calls the method on every MonoBehaviour here that has it (no parameter, or one when a value is passed).
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value = null)
         {
             if (!activeInHierarchy) return;
             foreach (Component c in components.ToArray())
@@ -206,7 +168,5 @@ namespace UnityEngine
                     StandIn.Send(mb, methodName);
                 }
         }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
     }
 }

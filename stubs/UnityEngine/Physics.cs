@@ -1,31 +1,21 @@
 // Stand-in for the Unity engine's physics types (colliders, Rigidbody, joints, contacts, raycasts, layers): plain
 // state for the mod's scripts, not the engine. Nothing is simulated; Raycast tests box and sphere colliders.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force = 0,
-        Acceleration = 5,
-        Impulse = 1,
-        VelocityChange = 2
+        Force,
+        Acceleration,
+        Impulse,
+        VelocityChange
     }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        None = 0
     }
 
     public enum QueryTriggerInteraction
@@ -145,22 +135,16 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float mass = 1f;
-        public float drag;
         public bool isKinematic;
         public bool useGravity = true;
         public bool detectCollisions = true;
         public RigidbodyConstraints constraints;
         public Vector3 centerOfMass;
 
-        // Forces and torques added in Force or Acceleration mode, in world space, for the host to read.
-        public readonly List<Vector3> forces = new List<Vector3>();
-        public readonly List<Vector3> torques = new List<Vector3>();
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.Impulse) velocity += force / mass;
             else if (mode == ForceMode.VelocityChange) velocity += force;
-            else forces.Add(force);
         }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
@@ -169,7 +153,6 @@ namespace UnityEngine
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.Impulse || mode == ForceMode.VelocityChange) angularVelocity += torque;
-            else torques.Add(torque);
         }
 
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
@@ -189,7 +172,6 @@ namespace UnityEngine
     public struct JointSpring
     {
         public float spring;
-        public float damper;
         public float targetPosition;
     }
 
@@ -209,25 +191,11 @@ namespace UnityEngine
     // Built by the host to deliver a contact through SendMessage("OnCollisionEnter", collision).
     public class Collision
     {
-        GameObject _gameObject;
-        Rigidbody _rigidbody;
-
         public Collider collider;
-        public Vector3 relativeVelocity;
         public ContactPoint[] contacts = new ContactPoint[0];
 
-        public Rigidbody rigidbody
-        {
-            get => _rigidbody ?? collider?.attachedRigidbody;
-            set => _rigidbody = value;
-        }
-
-        public GameObject gameObject
-        {
-            get => _gameObject ?? (rigidbody != null ? rigidbody.gameObject : collider?.gameObject);
-            set => _gameObject = value;
-        }
-
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider?.gameObject;
         public Transform transform => gameObject?.transform;
     }
 
@@ -237,9 +205,6 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public static class Physics
@@ -301,16 +266,5 @@ namespace UnityEngine
         }
 
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) m |= 1 << l;
-            }
-            return m;
-        }
     }
 }

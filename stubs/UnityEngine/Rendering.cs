@@ -8,24 +8,19 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying;
-        public bool isEmitting;
-        // Particles asked for through Emit, for the host to read; Clear resets it.
+        // Particles asked for through Emit, for the host to read.
         public int emitted;
-        internal bool emissionEnabled = true;
         internal MinMaxCurve rateOverTime = 10f;
 
         public EmissionModule emission => new EmissionModule(this);
 
         public void Play(bool withChildren = true)
         {
-            isPlaying = isEmitting = true;
+            isPlaying = true;
         }
 
-        public void Stop(bool withChildren = true) => isPlaying = isEmitting = false;
+        public void Stop(bool withChildren = true) => isPlaying = false;
 
-        public void Pause(bool withChildren = true) => isPlaying = isEmitting = false;
-
-        public void Clear(bool withChildren = true) => emitted = 0;
         public void Emit(int count) => emitted += count;
 
         // Like Unity's modules: a struct that writes through to its system.
@@ -35,7 +30,6 @@ namespace UnityEngine
 
             internal EmissionModule(ParticleSystem ps) => this.ps = ps;
 
-            public bool enabled { get => ps.emissionEnabled; set => ps.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => ps.rateOverTime; set => ps.rateOverTime = value; }
         }
 
@@ -95,18 +89,9 @@ namespace UnityEngine
                 }
                 return sharedMaterials;
             }
-            set
-            {
-                sharedMaterials = value;
-                instanced = true;
-            }
         }
 
-        public Material material
-        {
-            get => materials.Length > 0 ? materials[0] : null;
-            set => materials = new[] { value };
-        }
+        public Material material => materials.Length > 0 ? materials[0] : null;
     }
 
     public class MeshRenderer : Renderer

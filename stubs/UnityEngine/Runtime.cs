@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop (frames, messages, coroutines, Invoke, Destroy, Instantiate), Time,
+// Stand-in for the Unity engine's player loop (frames, messages, coroutines, Destroy, Instantiate), Time,
 // Random and Debug: plain host-side state for the mod's scripts, not the engine.
 using System;
 using System.Collections;
@@ -25,9 +25,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) => rng = new System.Random(seed);
-
-        public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)(rng.Next(0, 16777217) / 16777216.0);
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 
@@ -71,7 +68,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
     public class YieldInstruction
@@ -101,7 +97,6 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, double due)> destroys = new List<(Object, double)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         const double Eps = 1e-5;
@@ -122,13 +117,6 @@ namespace UnityEngine
             Phase("Update");
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && Due(c)) Step(c);
-            foreach (Invocation i in invokes.ToArray())
-                if (invokes.Contains(i) && Time.now + Eps >= i.due)
-                {
-                    if (i.rate >= 0f) i.due += Math.Max(i.rate, 1e-4f);
-                    else invokes.Remove(i);
-                    Send(i.b, i.name);
-                }
             Phase("LateUpdate");
             for (int k = destroys.FindIndex(d => Time.now + Eps >= d.due); k >= 0; k = destroys.FindIndex(d => Time.now + Eps >= d.due))
             {
@@ -143,7 +131,6 @@ namespace UnityEngine
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
-            invokes.Clear();
             destroys.Clear();
             Time.now = 0;
             Time.deltaTime = 0f;
@@ -286,20 +273,6 @@ namespace UnityEngine
                 }
         }
 
-        sealed class Invocation
-        {
-            internal MonoBehaviour b;
-            internal string name;
-            internal double due;
-            internal float rate;
-        }
-
-        internal static void AddInvoke(MonoBehaviour b, string name, float time, float rate) =>
-            invokes.Add(new Invocation { b = b, name = name, due = Time.now + time, rate = rate });
-        internal static void CancelInvoke(MonoBehaviour b, string name) =>
-            invokes.RemoveAll(i => ReferenceEquals(i.b, b) && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour b, string name) => invokes.Exists(i => ReferenceEquals(i.b, b) && i.name == name);
-
         internal static void ScheduleDestroy(Object obj, float t)
         {
             if (!(obj is null) && !obj.destroyed) destroys.Add((obj, Time.now + t));
@@ -351,7 +324,6 @@ namespace UnityEngine
             {
                 behaviours.Remove(b);
                 StopCoroutines(b, null);
-                CancelInvoke(b, null);
             }
             c.destroyed = true;
         }

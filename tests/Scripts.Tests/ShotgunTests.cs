@@ -454,7 +454,7 @@ namespace Scripts.Tests
             Assert.Equal(0f, fr.ForeRelease.localEulerAngles.x, 3);
         }
 
-        // A held Doom shotgun with a loaded shell and the launcher or the burst mod attached.
+        // The combat shotgun held in a hand, with a loaded shell and the launcher or the burst mod attached.
         static DoomCombatShotgun Doom(FVRViveHand hand, bool burst)
         {
             var gun = Shotgun(true);

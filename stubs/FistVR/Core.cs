@@ -344,8 +344,33 @@ namespace FistVR
         }
     }
 
+    // Grabbing the grip makes it its primary object's AltGrip and, while nothing holds the primary
+    // by its own grip, holds the primary with this hand (IsAltHeld); letting go undoes both.
     public class FVRAlternateGrip : FVRInteractiveObject
     {
+        public FVRPhysicalObject PrimaryObject;
+
+        public override void BeginInteraction(FVRViveHand hand)
+        {
+            base.BeginInteraction(hand);
+            PrimaryObject.AltGrip = this;
+            if (!PrimaryObject.IsHeld)
+            {
+                PrimaryObject.IsAltHeld = true;
+                PrimaryObject.m_hand = hand;
+            }
+        }
+
+        public override void EndInteraction(FVRViveHand hand)
+        {
+            base.EndInteraction(hand);
+            PrimaryObject.AltGrip = null;
+            if (PrimaryObject.IsAltHeld)
+            {
+                PrimaryObject.IsAltHeld = false;
+                PrimaryObject.m_hand = null;
+            }
+        }
     }
 
     public class FVRQuickBeltSlot : MonoBehaviour

@@ -1,10 +1,12 @@
 // Stand-in for the game's non-firearm items (melee, saw, turret, projectiles, lasers, minigun):
 // plain state for the mod's scripts, not the game.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace FistVR
 {
+    [Serializable]
     public class MeleeParams
     {
         public bool IsMeleeWeapon;

@@ -20,6 +20,36 @@ namespace FistVR
         public AudioEvent AudEvent_FusePulse;
         public ParticleSystem FusePSystem;
 
+        // The fuse is set from the prefab's DefaultFuse range.
+        public override void Awake()
+        {
+            base.Awake();
+            m_fuseTime = Random.Range(DefaultFuse.x, DefaultFuse.y);
+        }
+
+        // The game, each frame: the pin is out once every ring's pin is; after the lever goes, the
+        // fuse runs down and the grenade explodes at 0.
+        public override void FVRUpdate()
+        {
+            base.FVRUpdate();
+            m_isPinPulled |= m_rings.TrueForAll(r => r.HasPinDetached());
+            if (m_isLeverReleased && !m_hasSploded)
+            {
+                m_fuseTime -= Time.deltaTime;
+                m_hasSploded = m_fuseTime <= 0f;
+            }
+        }
+
+        // Letting go of a grenade with its pin pulled releases the lever.
+        public override void EndInteraction(FVRViveHand hand)
+        {
+            base.EndInteraction(hand);
+            if (m_isPinPulled)
+            {
+                ReleaseLever();
+            }
+        }
+
         public void ReleaseLever()
         {
             m_isLeverReleased = true;
@@ -78,6 +108,12 @@ namespace FistVR
     public class MF2_StickyBomb : MonoBehaviour
     {
         public bool m_hasStuck;
+
+        // The game sticks the bomb on its first contact.
+        private void OnCollisionEnter(Collision col)
+        {
+            m_hasStuck = true;
+        }
     }
 
     public class SmokeSolidEmitter : MonoBehaviour

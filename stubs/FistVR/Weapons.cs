@@ -40,11 +40,12 @@ namespace FistVR
             return FireSelector_Modes[m_fireSelectorMode].ModeType == FireSelectorModeType.Safe;
         }
 
-        // The held gun reads its trigger.
+        // The held gun reads its trigger; the trigger has reset while it is back under the firing threshold.
         public override void UpdateInteraction(FVRViveHand hand)
         {
             base.UpdateInteraction(hand);
             m_triggerFloat = hand.Input.TriggerFloat;
+            m_hasTriggerReset = m_triggerFloat <= TriggerFiringThreshold;
         }
     }
 
@@ -57,6 +58,7 @@ namespace FistVR
             Rear
         }
 
+        public ClosedBoltWeapon Weapon;
         public BoltPos CurPos;
         public bool m_isBoltLocked;
 
@@ -65,9 +67,11 @@ namespace FistVR
             Calls.Add(nameof(ImpartFiringImpulse));
         }
 
+        // A bolt snapped to the rear cocks its weapon's hammer.
         public void SnapToRear()
         {
             CurPos = BoltPos.Rear;
+            Weapon.m_isHammerCocked = true;
         }
 
         public void LockBolt()

@@ -284,7 +284,7 @@ namespace Scripts.Tests
                 mag.AddRound(FireArmRoundClass.Default, false, false);
             }
             gun.LoadMag(mag);
-            SRMForegrip grip = P<SRMForegrip>(gun);
+            SRMForegrip grip = Host.Grip<SRMForegrip>(gun);
             grip.Gun = gun;
             grip.RotateSound = new AudioEvent();
             Host.On(gun);
@@ -457,6 +457,7 @@ namespace Scripts.Tests
             TriggerActivatedLaser t = o.Add<TriggerActivatedLaser>();
             t.Object = o;
             t.Laser = o.Add<LaserLight>();
+            FVRAlternateGrip grip = Host.Grip<FVRAlternateGrip>(o);
             Host.On(o);
             hand.Input.TriggerFloat = 0.1f;
             Host.Run();
@@ -464,10 +465,14 @@ namespace Scripts.Tests
             Host.Grab(hand, o);
             Host.Run();
             Assert.True(t.Laser.IsActive);
-            o.IsAltHeld = true;
+            o.EndInteraction(hand);
+            Host.Grab(hand, grip);
             Host.Run();
             Assert.False(t.Laser.IsActive);
-            o.IsAltHeld = false;
+            grip.EndInteraction(hand);
+            Host.Grab(hand, o);
+            Host.Run();
+            Assert.True(t.Laser.IsActive);
             hand.Input.TriggerFloat = 0.05f;
             Host.Run();
             Assert.False(t.Laser.IsActive);

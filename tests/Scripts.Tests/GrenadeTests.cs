@@ -258,7 +258,7 @@ namespace Scripts.Tests
             pin.Add<BoxCollider>();
             m.stickyCollider = Child<SphereCollider>(pin);
             m.stickyLayers = 1;
-            m.pinnedGrenadeRing = Child<PinnedGrenadeRing>(pin);
+            pin.m_rings.Add(m.pinnedGrenadeRing = Child<PinnedGrenadeRing>(pin));
             m.stickSoundSource = Child<AudioSource>(pin);
             m.cookingAudioSource = Child<AudioSource>(pin);
             m.fastThrowAudioSource = Child<AudioSource>(pin);
@@ -274,9 +274,10 @@ namespace Scripts.Tests
         public void GrenadeMod_PinPullCooksReleasesLeverEndsMeleeThenFastThrowSound()
         {
             FVRViveHand hand = Host.Scene();
-            GrenadeMod m = Mod(out PinnedGrenade pin);
-            m.activateLeverOnPinPull = pin.MP.IsMeleeWeapon = true;
-            Host.On(pin);
+            Mod(out PinnedGrenade prefab).activateLeverOnPinPull = prefab.MP.IsMeleeWeapon = true;
+            PinnedGrenade pin = Host.On(Object.Instantiate(prefab, Vector3.zero, Quaternion.identity));
+            Host.On(Object.Instantiate(prefab, Vector3.zero, Quaternion.identity));
+            GrenadeMod m = pin.GetComponent<GrenadeMod>();
             Host.Run();
             Assert.False(pin.MP.IsMeleeWeapon);
             Host.Grab(hand, pin);
@@ -332,6 +333,7 @@ namespace Scripts.Tests
             g.m_fuse_EndRefire = 0.02f;
             g.AudEvent_FusePulse = new AudioEvent();
             g.FusePSystem = Child<ParticleSystem>(g);
+            g.m_rings.Add(Child<PinnedGrenadeRing>(g));
             return g;
         }
 
@@ -352,15 +354,17 @@ namespace Scripts.Tests
             Assert.Equal(("5.0s", 5f), (r.Text.text, g.m_fuseTime));
             Host.Run();
             Assert.Equal(("3.0s", 3f), (r.Text.text, g.m_fuseTime));
-            g.ReleaseLever();
-            Host.Run(80);
-            Assert.Equal(("3.0s", 3f), (r.Text.text, g.m_fuseTime));
+            hand.Input.TouchpadDown = false;
+            g.m_rings[0].PopOutRoutine();
+            Host.Run();
+            g.EndInteraction(hand);
+            Host.Run(50);
+            Assert.Equal("2.0s", r.Text.text);
             int slow = Pulses(g.AudEvent_FusePulse);
-            g.m_fuseTime = 0.3f;
-            Host.Run(80);
-            Assert.Equal("0.3s", r.Text.text);
-            Assert.True(Pulses(g.AudEvent_FusePulse) - slow > slow);
-            Assert.True(SM.Played[0].Pitch.x == 1f && SM.Played.Last().Pitch.x > 2f);
+            Host.Run(101);
+            Assert.Equal(("0.0s", true), (r.Text.text, g.m_hasSploded));
+            Assert.True(Pulses(g.AudEvent_FusePulse) - slow > 2 * slow);
+            Assert.True(SM.Played[0].Pitch.x < 1.01f && SM.Played.Last().Pitch.x > 2f);
         }
 
         static GrenadeParticlesIfArmed Particles()
@@ -372,6 +376,7 @@ namespace Scripts.Tests
             p.ArmedSounds = Child<AudioSource>(g);
             p.Particles[0].Play();
             p.ArmedSounds.Play();
+            g.DefaultFuse = new Vector2(1f, 1f);
             Host.On(g);
             return p;
         }
@@ -379,19 +384,19 @@ namespace Scripts.Tests
         [Theory, InlineData(true), InlineData(false)]
         public void GrenadeParticlesIfArmed_EffectsRunFromLeverToExplosion(bool leverOnPin)
         {
-            Host.Scene();
+            FVRViveHand hand = Host.Scene();
             GrenadeParticlesIfArmed p = Particles();
             p.ReleaseLeverOnPinPull = leverOnPin;
+            Host.Grab(hand, p.Grenade);
             Host.Run();
             Assert.False(p.Particles[0].isPlaying || p.ArmedSounds.isPlaying);
-            p.Grenade.m_isPinPulled = true;
+            p.Grenade.m_rings[0].PopOutRoutine();
             Host.Run(2);
             Assert.Equal(leverOnPin, p.Grenade.m_isLeverReleased && p.Particles[0].isPlaying);
-            p.Grenade.ReleaseLever();
-            Host.Run();
+            p.Grenade.EndInteraction(hand);
+            Host.Run(45);
             Assert.True(p.Particles[0].isPlaying && p.ArmedSounds.isPlaying);
-            p.Grenade.m_hasSploded = true;
-            Host.Run();
+            Host.Run(6);
             Assert.False(p.Particles[0].isPlaying || p.ArmedSounds.isPlaying);
         }
 
@@ -487,7 +492,7 @@ namespace Scripts.Tests
             Host.On(a);
             Host.Run(10);
             Assert.True(a.AudioSource.isPlaying && !a.PSystem.isPlaying);
-            a.Stickybomb.m_hasStuck = true;
+            a.SendMessage("OnCollisionEnter", new Collision());
             Host.Run();
             Assert.True(!a.AudioSource.isPlaying && a.PSystem.isPlaying);
             Host.Run(20);

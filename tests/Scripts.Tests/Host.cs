@@ -81,6 +81,14 @@ namespace Scripts.Tests
             return t;
         }
 
+        // An alternate grip of the object, as its prefab holds it.
+        public static T Grip<T>(FVRPhysicalObject obj) where T : FVRAlternateGrip
+        {
+            T grip = Make<T>(obj.transform);
+            grip.PrimaryObject = obj;
+            return grip;
+        }
+
         public static T On<T>(T c) where T : Component
         {
             c.gameObject.SetActive(true);

@@ -69,7 +69,7 @@ namespace Scripts.Tests
             saw.AudClip_Hitting = saw.SawAudio.clip = new AudioClip();
             ChainsawMovementItem m = saw.Add<ChainsawMovementItem>();
             m.Saw = saw;
-            m.Grip = Host.Make<FVRAlternateGrip>(saw.transform);
+            m.Grip = Host.Grip<FVRAlternateGrip>(saw);
             m.Vector = Host.Point(saw.transform);
             m.Vector.localEulerAngles = new Vector3(0f, 90f, 0f);
             m.JumpMagnitude = 2f;

@@ -251,7 +251,8 @@ namespace Scripts.Tests
             Host.Tap(hand, new HandInput { BYButtonDown = true });
             Assert.False(gun.HasTrigger);
             Assert.Equal(0f, s.Safety.localEulerAngles.x, 3);
-            gun.IsAltHeld = true;
+            gun.EndInteraction(hand);
+            Host.Grab(hand, Host.Grip<FVRAlternateGrip>(gun));
             Host.Tap(hand, new HandInput { BYButtonDown = true });
             Assert.Equal(2, gun.AudioEvents.Count);
         }

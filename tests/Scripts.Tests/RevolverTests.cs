@@ -227,10 +227,10 @@ namespace Scripts.Tests
         {
             FVRViveHand hand = Host.Scene();
             SingleActionRevolver gun = Host.Make<SingleActionRevolver>();
-            Host.Make<SingleActionRevolverAdvancedForegrip>(gun.transform).Gun = gun;
+            var grip = Host.Grip<SingleActionRevolverAdvancedForegrip>(gun);
+            grip.Gun = gun;
             Host.On(gun);
-            Host.Grab(hand, gun);
-            gun.IsAltHeld = true;
+            Host.Grab(hand, grip);
             Host.Tap(hand, new HandInput { TriggerDown = true });
             Assert.Empty(gun.Calls);
             gun.m_isStateToggled = true;

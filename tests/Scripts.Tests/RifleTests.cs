@@ -16,6 +16,7 @@ namespace Scripts.Tests
             ClosedBoltWeapon gun = Host.Gun<ClosedBoltWeapon>(out FVRFireArmChamber chamber, loaded);
             gun.Chamber = chamber;
             gun.Bolt = Host.Make<ClosedBolt>(gun.transform);
+            gun.Bolt.Weapon = gun;
             gun.FireSelector_Modes = modes.Select(m => new ClosedBoltWeapon.FireSelectorMode { ModeType = m }).ToArray();
             return gun;
         }
@@ -77,7 +78,7 @@ namespace Scripts.Tests
         }
 
         [Fact]
-        public void ClosedBoltRingTrigger_FollowsTriggerCocksAndWaitsAfterShot()
+        public void ClosedBoltRingTrigger_WaitsAfterShotThenFollowsTriggerAndCocks()
         {
             FVRViveHand hand = Host.Scene();
             ClosedBoltWeapon gun = Gun(true, Mode.Single);
@@ -90,25 +91,19 @@ namespace Scripts.Tests
             Host.Grab(hand, gun);
             void Frame(float trigger) { hand.Input.TriggerFloat = trigger; Host.Run(); }
 
-            Frame(0.5f);
-            Assert.Equal(15f, AngleX(ring.RingTrigger), 3);
-            Assert.Equal(ClosedBolt.BoltPos.Forward, gun.Bolt.CurPos);
-            Frame(1f);
-            Assert.Equal(ClosedBolt.BoltPos.Rear, gun.Bolt.CurPos);
-            Assert.True(gun.IsWeaponOnSafe());
-            gun.m_isHammerCocked = gun.m_hasTriggerReset = true;
-            Frame(0f);
-            Assert.False(gun.IsWeaponOnSafe());
-
             gun.Fire(gun.Chamber, gun.MuzzlePos, true);
-            gun.m_isHammerCocked = gun.m_hasTriggerReset = false;
-            gun.Bolt.CurPos = ClosedBolt.BoltPos.Forward;
             Frame(0.9f);
             Assert.Equal(0f, AngleX(ring.RingTrigger), 3);
             Assert.Equal(ClosedBolt.BoltPos.Forward, gun.Bolt.CurPos);
-            gun.m_hasTriggerReset = true;
             Frame(0.5f);
             Assert.Equal(15f, AngleX(ring.RingTrigger), 3);
+            Frame(1f);
+            Assert.Equal(ClosedBolt.BoltPos.Rear, gun.Bolt.CurPos);
+            Assert.True(gun.IsWeaponOnSafe());
+            Frame(0f);
+            Assert.False(gun.IsWeaponOnSafe());
+            Frame(0.5f);
+            Assert.Equal(0f, AngleX(ring.RingTrigger), 3);
         }
 
         [Fact]

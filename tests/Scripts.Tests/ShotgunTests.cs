@@ -161,7 +161,7 @@ namespace Scripts.Tests
             var gun = Host.Make<BreakActionWeapon>();
             var choke = Host.Make<BreakActionToggleChokeForend>(gun.transform);
             choke.Gun = gun;
-            choke.Grip = Host.Make<FVRAlternateGrip>(gun.transform);
+            choke.Grip = Host.Grip<FVRAlternateGrip>(gun);
             choke.ActiveIndicator = Obj(gun);
             choke.InactiveIndicator = Obj(gun);
             choke.Chambers = new[] { Host.Chamber(gun), Host.Chamber(gun, false) };

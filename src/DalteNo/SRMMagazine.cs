@@ -119,9 +119,10 @@ namespace DalteNo
             // stash it, do not change yet
             pendingTube = next;
 
-            // With 6 tubes, each step is 60 degrees and takes 1/6 s at a RotationRate of 360.
+            // With 6 tubes, each step is 60 degrees and takes 1/6 s at a RotationRate of 360. The
+            // pivot turns one step for each tube the search moved, a full turn when it came back.
             float step = 360f / Tubes.Length;
-            targetAngle = currentAngle + step;
+            targetAngle = currentAngle + step * ((next - start + Tubes.Length - 1) % Tubes.Length + 1);
             isRotating = true;
         }
 

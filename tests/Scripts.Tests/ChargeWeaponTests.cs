@@ -303,6 +303,15 @@ namespace Scripts.Tests
             mag.RemoveRound(0);
             Host.Run();
             Assert.Equal(new[] { 0, 1, 2 }, mag.Tubes.Select(t => t.RemainingShells));
+            for (int i = 0; i < 2; i++)
+            {
+                hand.Input.VelAngularWorld = Vector3.zero;
+                Host.Run();
+                hand.Input.VelAngularWorld = new Vector3(0f, 0f, -20f);
+                Host.Run(40);
+            }
+            Assert.Equal(1, mag.CurrentTube);
+            Assert.Equal(120f, mag.Pivot.localEulerAngles.y, 1);
         }
 
         static LaserWeapon Laser(float fuel, out LaserWeaponPowerCell cell)

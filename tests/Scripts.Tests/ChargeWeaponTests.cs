@@ -294,8 +294,14 @@ namespace Scripts.Tests
             Assert.False(mag.Tubes[0].DisplayShell.activeSelf || mag.IsExtractable);
             Assert.True(gun.Bolt.IsBoltLocked());
             Host.Grab(hand, grip);
-            hand.Input.VelAngularWorld = new Vector3(0f, 0f, -20f);
-            Host.Run(20);
+            void Twist()
+            {
+                hand.Input.VelAngularWorld = Vector3.zero;
+                Host.Run();
+                hand.Input.VelAngularWorld = new Vector3(0f, 0f, -20f);
+                Host.Run(40);
+            }
+            Twist();
             Assert.Equal(grip.RotateSound, SM.Played.Single().Event);
             Assert.Equal(120f, mag.Pivot.localEulerAngles.y, 1);
             Assert.Equal(1, mag.CurrentTube);
@@ -303,13 +309,8 @@ namespace Scripts.Tests
             mag.RemoveRound(0);
             Host.Run();
             Assert.Equal(new[] { 0, 1, 2 }, mag.Tubes.Select(t => t.RemainingShells));
-            for (int i = 0; i < 2; i++)
-            {
-                hand.Input.VelAngularWorld = Vector3.zero;
-                Host.Run();
-                hand.Input.VelAngularWorld = new Vector3(0f, 0f, -20f);
-                Host.Run(40);
-            }
+            Twist();
+            Twist();
             Assert.Equal(1, mag.CurrentTube);
             Assert.Equal(120f, mag.Pivot.localEulerAngles.y, 1);
         }

@@ -47,7 +47,7 @@ namespace DalteNo {
 
         /// <summary>
         /// Each mode follows whether its mount holds an attachment. Burst is handled first, and
-        /// each mode hides the other mode's mount.
+        /// each mode hides the other mode's mount until its own attachment comes off.
         /// </summary>
         private void Update() {
             if (MountB.AttachmentsList.Count > 0 && !BurstModeEnabled) {
@@ -55,12 +55,14 @@ namespace DalteNo {
             }
             if (MountB.AttachmentsList.Count == 0 && BurstModeEnabled) {
                 BurstModeEnabled = false;
+                MountL.gameObject.SetActive(true);
             }
             if (MountL.AttachmentsList.Count > 0 && !LauncherModeEnabled) {
                 LauncherModeEnabled = true;
             }
             if (MountL.AttachmentsList.Count == 0 && LauncherModeEnabled) {
                 LauncherModeEnabled = false;
+                MountB.gameObject.SetActive(true);
             }
             
             if (BurstModeEnabled) {
@@ -70,8 +72,9 @@ namespace DalteNo {
                 HandleLauncherMode();
             }
             // Records the normal shell's spread, projectile and count from the first chambered
-            // round. LoadShell restores them after a grenade.
-            if (oldSpread == 0 && Shotgun.Chamber.m_round != null) {
+            // round, once (a shell fires at least one projectile). LoadShell restores them after a
+            // grenade.
+            if (oldRoundCount == 0 && Shotgun.Chamber.m_round != null) {
                 oldSpread = Shotgun.Chamber.m_round.ProjectileSpread;
                 oldProjectile = Shotgun.Chamber.m_round.BallisticProjectilePrefab;
                 oldRoundCount = Shotgun.Chamber.m_round.NumProjectiles;
@@ -113,9 +116,9 @@ namespace DalteNo {
             if (curCooldown > 0) {
                 curCooldown -= Time.deltaTime;
             }
-            // The shell stats go back only when the bolt is forward, so the round left after the
-            // grenade shot is the one reset.
-            if (ReadyToReplaceRound && Shotgun.Bolt.CurPos == TubeFedShotgunBolt.BoltPos.Forward) {
+            // The shell stats go back only when the bolt is forward with a round chambered, so the
+            // round left after the grenade shot is the one reset.
+            if (ReadyToReplaceRound && Shotgun.Bolt.CurPos == TubeFedShotgunBolt.BoltPos.Forward && Shotgun.Chamber.IsFull) {
                 LoadShell();
                 ReadyToReplaceRound = false;
             }
@@ -123,7 +126,7 @@ namespace DalteNo {
             if (hand == null || Shotgun.IsAltHeld) {
                 return;
             }
-            if (!LauncherIsReady || GrenadeLoaded) {
+            if (!LauncherIsReady || GrenadeLoaded || !Shotgun.Chamber.IsFull) {
                 return;
             }
             // Streamlined hands use the AX button. Other hands need a touchpad press tilted at

@@ -68,10 +68,12 @@ namespace DalteNo
         public override void EndInteraction(FVRViveHand hand)
         {
             base.EndInteraction(hand);
-            // Both factors are cleared so the charge bars read empty when the gun is next held.
-            // IsChargedToPowerful and HasStartedCharging keep their values.
+            // The charge is dropped, so the bars read empty and nothing fires when the gun is next
+            // held.
             ManipulationFactor = 0;
             ManipulationFactor2 = 0;
+            IsChargedToPowerful = false;
+            HasStartedCharging = false;
             if (ChargingParticles.isPlaying) { ChargingParticles.Stop(); }
             if (ChargedParticles.isPlaying) { ChargedParticles.Stop(); }
             if (ChargeLoopAudio.isPlaying) { ChargeLoopAudio.Stop(); }

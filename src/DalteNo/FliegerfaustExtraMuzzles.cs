@@ -20,6 +20,7 @@ namespace DalteNo
         public float MuzzleDelay = .10f;
         private float CurDelay = .10f;
         public bool HasFiredFirstMuzzle = false;
+        private FVRFireArmRound FiredRound;
 
         //Spread Modifier
         public float Spread = .1f; //As in,, how much the bullets spread
@@ -42,6 +43,7 @@ namespace DalteNo
                 if (HasFiredFirstMuzzle == false)
                 {
                     HasFiredFirstMuzzle = true; //stop us method repeating accidentally
+                    FiredRound = Gun.Chamber.GetRound(); // the round that fired, for the second volley's sound
                     for (int i = 0; i < 4; i++) //Spawn and fire the weapon's starting 4 bullets
                     {
                         // Averaging three unit-circle samples pulls the offset toward the centre.
@@ -85,9 +87,9 @@ namespace DalteNo
             // Recoil for the delayed volley is at half scale.
             Gun.Recoil(Gun.IsTwoHandStabilized(), Gun.IsForegripStabilized(), Gun.IsShoulderStabilized(), null, 0.5f);
             Gun.FireMuzzleSmoke();
-            // Tail sounds come from the chambered round, so a round must be in the chamber when
-            // this runs.
-            Gun.PlayAudioGunShot(true, Gun.Chamber.GetRound().TailClass, Gun.Chamber.GetRound().TailClassSuppressed, GM.CurrentPlayerBody.GetCurrentSoundEnvironment());
+            // Tail sounds come from the round that fired the first volley, since the bolt may have
+            // emptied the chamber by now.
+            Gun.PlayAudioGunShot(true, FiredRound.TailClass, FiredRound.TailClassSuppressed, GM.CurrentPlayerBody.GetCurrentSoundEnvironment());
         }
     }
 }

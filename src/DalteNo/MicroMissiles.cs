@@ -98,10 +98,7 @@ namespace DalteNo {
             if (!LauncherMode)
             {
                 OrigMuzzle = Gun.MuzzlePos;
-                if (Gun.Magazine != null)
-                {
-                    OldMag = Gun.Magazine;
-                }
+                OldMag = Gun.Magazine;
             }
 
             LauncherMode = !LauncherMode;

@@ -116,13 +116,15 @@ namespace DalteNo {
         }
 
         /// <summary>
-        /// Also called by SelfDestruct, so that letting go or destroying the gun stops every loop,
-        /// particle and charge display.
+        /// Also called by SelfDestruct, so that letting go or destroying the gun drops the charge
+        /// and stops every loop, particle and charge display.
         /// </summary>
         public override void EndInteraction(FVRViveHand hand) {
             base.EndInteraction(hand);
             ManipulationFactor = 0f;
             ManipulationFactor2 = 0f;
+            IsChargedToSafe = false;
+            HasStartedCharging = false;
             if(ChargingParticles.isPlaying) {
                 ChargingParticles.Stop();
             }

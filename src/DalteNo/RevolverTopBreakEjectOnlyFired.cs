@@ -11,7 +11,7 @@ namespace DalteNo
         public Revolver Gun;
         private void Update()
         {
-            float cylinderArmZRot = Gun.CylinderArm.localEulerAngles.x;
+            float cylinderArmZRot = Gun.CylinderArm.localEulerAngles.z;
 
             // This wraps the Euler angle into -180..180, so 350 becomes -10 and the threshold
             // applies in both directions.

@@ -79,6 +79,9 @@ namespace Scripts.Tests
             Host.Run();
             g.EndInteraction(hand);
             Assert.False(g.ChargeLoopAudio.isPlaying || g.ChargedParticles.isPlaying || g.ChargingParticles.isPlaying);
+            Host.Grab(hand, g);
+            Let(hand);
+            Assert.Single(g.Shots);
         }
 
         [Fact]
@@ -134,6 +137,11 @@ namespace Scripts.Tests
             Assert.Equal(0, cell.NumOfRoundsRemaining);
             Assert.False(g == null);
             cell.NumOfRoundsRemaining = 1;
+            Hold(hand, 1.1f);
+            g.EndInteraction(hand);
+            Host.Grab(hand, g);
+            Let(hand);
+            Assert.Equal(2, BallisticProjectile.Fired.Count);
             Hold(hand, 3.1f);
             Assert.True(g == null);
             Assert.Null(hand.CurrentInteractable);

@@ -175,10 +175,10 @@ namespace Scripts.Tests
             gun.CylinderRotRange = new Vector2(0f, 40f);
             gun.Add<RevolverTopBreakEjectOnlyFired>().Gun = gun;
             Host.On(gun);
-            gun.CylinderArm.localEulerAngles = new Vector3(-30f, 0f, 0f);
+            gun.CylinderArm.localEulerAngles = new Vector3(0f, 0f, -30f);
             Host.Run();
             Assert.Equal("LSS-", State(gun.Chambers));
-            gun.CylinderArm.localEulerAngles = new Vector3(-35f, 0f, 0f);
+            gun.CylinderArm.localEulerAngles = new Vector3(0f, 0f, -35f);
             Host.Run();
             Assert.Equal("L---", State(gun.Chambers));
             Assert.True(gun.m_hasEjectedSinceOpening);

@@ -352,6 +352,7 @@ namespace Scripts.Tests
             gun.Fire(chamber, gun.MuzzlePos, true);
             Host.Run(2);
             gun.Fire(chamber, gun.MuzzlePos, true);
+            chamber.SetRound(null);
             Assert.Equal(new[] { 1f, 2f, 3f, 4f }, BallisticProjectile.Fired.Select(p => p.Projectile.transform.position.z));
             Assert.Empty(gun.Recoils);
             Host.Run(5);
@@ -396,6 +397,10 @@ namespace Scripts.Tests
             Assert.Equal(0f, mm.Launcher.localPosition.y, 2);
             Assert.True(mm.MagTrigger.activeSelf && box.BeltGrabTrigger.gameObject.activeSelf && gun.ConnectedToBox);
             Assert.Equal(2, gun.Bolt.Calls.Count);
+            gun.EjectMag();
+            Swap();
+            Swap();
+            Assert.Null(gun.Magazine);
         }
 
         [Fact]

@@ -488,19 +488,30 @@ namespace Scripts.Tests
             var gun = doom.Shotgun;
             var round = gun.Chamber.m_round;
             var pellet = round.BallisticProjectilePrefab;
+            round.ProjectileSpread = 0f;
+            gun.Chamber.SetRound(null);
             Host.Run();
+            Tap(hand, Down);
             Assert.False(doom.MountB.gameObject.activeSelf);
+            gun.Chamber.SetRound(round);
+            Host.Run();
             Tap(hand, Down);
             Assert.Equal((0f, 1, doom.GrenadeProjPrefab), (round.ProjectileSpread, round.NumProjectiles, round.BallisticProjectilePrefab));
             gun.Bolt.CurPos = Bolt.Rear;
             gun.Fire(gun.Chamber, gun.MuzzlePos, true);
             Host.Run();
             Assert.Same(doom.GrenadeProjPrefab, round.ProjectilePrefab);
+            gun.Chamber.SetRound(null);
             gun.Bolt.CurPos = Bolt.Forward;
+            Host.Run();
+            gun.Chamber.SetRound(round);
             Tap(hand, Down);
-            Assert.Equal((0.3f, 8, pellet, pellet), (round.ProjectileSpread, round.NumProjectiles, round.BallisticProjectilePrefab, round.ProjectilePrefab));
+            Assert.Equal((0f, 8, pellet, pellet), (round.ProjectileSpread, round.NumProjectiles, round.BallisticProjectilePrefab, round.ProjectilePrefab));
             Host.Run(10);
             Assert.Equal(new[] { doom.RechargeSound, doom.EnableSound, doom.RechargeSound }, SM.Played.Select(p => p.Event));
+            doom.MountL.AttachmentsList.Clear();
+            Host.Run();
+            Assert.True(doom.MountB.gameObject.activeSelf);
         }
 
         [Fact]

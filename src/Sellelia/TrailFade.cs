@@ -17,6 +17,11 @@ namespace Sellelia
         {
             _trailRenderer = GetComponent<TrailRenderer>();
         }
+
+        public void OnEnable()
+        {
+            _timePassed = 0;
+        }
         
         public void Update()
         {

@@ -255,6 +255,10 @@ namespace Scripts.Tests
                 Assert.Equal(new Color(1f, 1f, 1f, alpha), trail.colorGradient.Evaluate(0f));
                 Assert.Equal(new Color(1f, 1f, 1f, alpha), trail.colorGradient.Evaluate(1f));
             }
+            trail.gameObject.SetActive(false);
+            Host.On(trail);
+            Host.Run(1, 0.5f);
+            Assert.Equal(0.5f, trail.colorGradient.Evaluate(0f).a);
         }
 
         [Fact]

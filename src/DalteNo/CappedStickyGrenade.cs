@@ -32,9 +32,9 @@ namespace DalteNo
 
 		private void OnCollisionEnter(Collision collision)
 		{
-			// Sticks only once per attachment, only when armed, and only with a sticky collider
-			// assigned.
-			if (!this.m_isArmed || this.isSticking || !this.isStickyGrenade || this.stickyCollider == null)
+			// Sticks only once per attachment, only when armed and thrown fast enough, and only with
+			// a sticky collider assigned.
+			if (!this.m_isArmed || !this.canStick || this.isSticking || !this.isStickyGrenade || this.stickyCollider == null)
 			{
 				return;
 			}
@@ -111,7 +111,8 @@ namespace DalteNo
 			this.savedRotation = base.transform.rotation;
 			Vector3 lossyScale = base.transform.lossyScale;
 			Rigidbody attachedRigidbody = collision.rigidbody;
-			Vector3 b = contact.normal * this.embeddingDistance;
+			// The contact normal points out of the surface, so the grenade is moved against it.
+			Vector3 b = -contact.normal * this.embeddingDistance;
 			// On a moving body a FixedJoint with unlimited break force keeps the grenade attached
 			// while the body moves.
 			if (attachedRigidbody != null)
@@ -130,9 +131,11 @@ namespace DalteNo
 				this.grenadeRigidbody.useGravity = false;
 				this.grenadeRigidbody.isKinematic = false;
 				this.grenadeRigidbody.constraints = RigidbodyConstraints.None;
+				this.savedMass = this.grenadeRigidbody.mass;
 				this.grenadeRigidbody.mass = this.massWhileStuck;
 				// The sticky collider moves to the NoCol layer so it stops pushing against the
-				// body it is joined to.
+				// body it is joined to; its layer and the mass come back when it unsticks.
+				this.savedLayer = this.stickyCollider.gameObject.layer;
 				this.SetCollidersToLayer(this.stickyCollider, "NoCol");
 				return;
 			}
@@ -146,7 +149,7 @@ namespace DalteNo
 			base.transform.SetParent(gameObject.transform, false);
 			// Sets local scale so the world scale stays the same under the new parent, which
 			// cancels the parent's own scale.
-			base.transform.localScale = new Vector3(lossyScale.x / base.transform.lossyScale.x, lossyScale.y / base.transform.lossyScale.y, lossyScale.z / base.transform.lossyScale.z);
+			base.transform.localScale = new Vector3(lossyScale.x / gameObject.transform.lossyScale.x, lossyScale.y / gameObject.transform.lossyScale.y, lossyScale.z / gameObject.transform.lossyScale.z);
 			base.transform.position = contact.point + b;
 			base.transform.rotation = this.savedRotation;
 		}
@@ -204,6 +207,8 @@ namespace DalteNo
 			if (component2 != null)
 			{
 				UnityEngine.Object.Destroy(component2);
+				this.grenadeRigidbody.mass = this.savedMass;
+				this.stickyCollider.gameObject.layer = this.savedLayer;
 			}
 			else if (base.transform.parent != null)
 			{
@@ -331,6 +336,8 @@ namespace DalteNo
 				if (component != null)
 				{
 					UnityEngine.Object.Destroy(component);
+					this.grenadeRigidbody.mass = this.savedMass;
+					this.stickyCollider.gameObject.layer = this.savedLayer;
 					this.grenadeRigidbody.isKinematic = false;
 					this.grenadeRigidbody.detectCollisions = true;
 					this.grenadeRigidbody.useGravity = true;
@@ -522,6 +529,10 @@ namespace DalteNo
 		private Quaternion savedRotation;
 
 		private Vector3 savedScale;
+
+		private int savedLayer;
+
+		private float savedMass;
 
 		public float minimumStickVelocity = 2f;
 

@@ -147,7 +147,7 @@ namespace DalteNo
                 UpdateGravityEject();
             }
 
-            if (DoesFlaregunGravityMagEject)
+            if (DoesFlaregunGravityMagEject && OBWeapon != null)
             {
                 UpdateFlaregunGravMagEject();
             }

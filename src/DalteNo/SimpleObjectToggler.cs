@@ -14,7 +14,7 @@ namespace DalteNo
             // per object.
             foreach(GameObject GO in GOs)
             {
-                if(GO.activeInHierarchy == true)
+                if(GO.activeSelf == true)
                 {
                     GO.SetActive(false);
                 }

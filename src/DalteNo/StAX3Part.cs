@@ -57,7 +57,7 @@ namespace DalteNo
                     foreach (StAX3Part fvaPart in Parts)
                     {
                         if (fvaPart == null)
-                            return;
+                            break;
                         if (fvaPart.IsRotate)
                             fvaPart.Part.localEulerAngles = fvaPart.StartPose;
                         if (!fvaPart.IsRotate)

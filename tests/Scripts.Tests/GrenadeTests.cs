@@ -225,18 +225,17 @@ namespace Scripts.Tests
             FVRViveHand hand = Host.Scene();
             CappedStickyGrenade g = Host.On(Capped(out CSGCapTrigger cap));
             Collider wall = Wall(false), crate = Wall(true);
+            void Throw() { Host.Grab(hand, g); Host.Run(); g.EndInteraction(hand); Host.Run(30); }
             Hit(g, g.stickyCollider, wall);
             Assert.Null(g.transform.parent);
             cap.SimpleInteraction(hand);
-            Host.Run();
+            g.grenadeRigidbody.velocity = new Vector3(0f, 0f, 5f);
+            Throw();
             Hit(g, g.stickyCollider, wall);
             Assert.Equal(wall.transform, g.transform.parent.parent);
             Assert.True(g.grenadeRigidbody.isKinematic);
-            Host.Grab(hand, g);
-            Host.Run();
+            Throw();
             Assert.Null(g.transform.parent);
-            g.EndInteraction(hand);
-            Host.Run(30);
             Hit(g, g.stickyCollider, crate);
             Assert.Equal(crate.attachedRigidbody, g.GetComponent<FixedJoint>().connectedBody);
             Object.Destroy(wall.gameObject);
@@ -302,20 +301,20 @@ namespace Scripts.Tests
         {
             FVRViveHand hand = Host.Scene();
             GrenadeMod m = Mod(out PinnedGrenade pin);
+            m.cookingAudioSource = null;
             Host.On(pin);
             Collider wall = Wall(false), crate = Wall(true);
+            void Throw() { Host.Grab(hand, pin); Host.Run(); pin.EndInteraction(hand); Host.Run(30); }
             Hit(m, m.stickyCollider, wall);
             Assert.Null(m.transform.parent);
             m.pinnedGrenadeRing.PopOutRoutine();
-            Host.Run();
+            m.grenadeRigidbody.velocity = new Vector3(0f, 0f, 5f);
+            Throw();
             Hit(m, m.stickyCollider, wall);
             Assert.Equal(wall.transform, m.transform.parent.parent);
             Assert.False(m.stickSoundSource.isPlaying);
-            Host.Grab(hand, pin);
-            Host.Run();
+            Throw();
             Assert.Null(m.transform.parent);
-            pin.EndInteraction(hand);
-            Host.Run(30);
             Hit(m, m.stickyCollider, crate);
             Assert.True(m.stickSoundSource.isPlaying);
             Object.Destroy(wall.gameObject);
@@ -324,6 +323,7 @@ namespace Scripts.Tests
             Object.Destroy(crate.gameObject);
             Host.Run();
             Assert.Null(m.GetComponent<FixedJoint>());
+            Assert.Equal((1f, 0), (m.grenadeRigidbody.mass, m.stickyCollider.gameObject.layer));
         }
 
         static PinnedGrenade Pinned()

@@ -54,6 +54,8 @@ namespace GarlaTro.GrenadeMod
         private Vector3 savedPosition;
         private Quaternion savedRotation;
         private Vector3 savedScale;
+        private int savedLayer;
+        private float savedMass;
 
         private bool isPinPulled = false;
         private bool isHeld = false;
@@ -138,6 +140,8 @@ namespace GarlaTro.GrenadeMod
                     if (stuckJoint != null)
                     {
                         Destroy(stuckJoint); // Destroying unjoints the grenade
+                        grenadeRigidbody.mass = savedMass;
+                        stickyCollider.gameObject.layer = savedLayer;
                         grenadeRigidbody.isKinematic = false;
                         grenadeRigidbody.detectCollisions = true;
                         grenadeRigidbody.useGravity = true;
@@ -184,7 +188,7 @@ namespace GarlaTro.GrenadeMod
             }
 
             // Cooking sound handling
-            if (isPinPulled && !cookingAudioSource.isPlaying && cookingClips.Length > 0 && !isCookingCoroutineRunning)
+            if (isPinPulled && cookingAudioSource != null && !cookingAudioSource.isPlaying && cookingClips.Length > 0 && !isCookingCoroutineRunning)
             {
                 // The check is exact equality. Any positive delay, however small, goes through the
                 // coroutine and so waits at least one frame.
@@ -284,8 +288,8 @@ namespace GarlaTro.GrenadeMod
 
         private void OnCollisionEnter(Collision collision)
         {
-            // Ensure that the grenade can stick only after the pin is pulled
-            if (isPinPulled && !isSticking && isStickyGrenade && stickyCollider != null)
+            // Ensure that the grenade can stick only after the pin is pulled and a fast enough throw
+            if (isPinPulled && canStick && !isSticking && isStickyGrenade && stickyCollider != null)
             {
                 // Ignore collisions with breakable glass, hostile grenades, pinned grenade pins, or Sosig weapons
                 if (collision.gameObject.GetComponent<BreakableGlass>() != null || 
@@ -364,10 +368,10 @@ namespace GarlaTro.GrenadeMod
 
             // Get the collider's rigidbody (if available) for attaching
             Rigidbody attachedRigidbody = collision.rigidbody;  // Check if the surface has a rigidbody
-            // This is the offset along the contact normal. For example, a normal of (0,1,0) and an
-            // embeddingDistance of 0.02 moves the grenade 0.02 units along +Y from the contact
-            // point.
-            Vector3 embedOffset = contact.normal * embeddingDistance; // Embed into the surface
+            // The contact normal points out of the surface, so the offset runs against it. For
+            // example, a normal of (0,1,0) and an embeddingDistance of 0.02 moves the grenade 0.02
+            // units along -Y from the contact point.
+            Vector3 embedOffset = -contact.normal * embeddingDistance; // Embed into the surface
 
             if (attachedRigidbody != null)
             {
@@ -393,10 +397,12 @@ namespace GarlaTro.GrenadeMod
                 grenadeRigidbody.isKinematic = false;
                 grenadeRigidbody.constraints = RigidbodyConstraints.None; // No constraints needed since FixedJoint handles movement
                 // The grenade's Rigidbody stays non-kinematic and is carried by the joint. Its
-                // mass changes here and is not restored when it unsticks.
+                // mass and the sticky collider's layer are saved here and restored when it unsticks.
+                savedMass = grenadeRigidbody.mass;
                 grenadeRigidbody.mass = massWhileStuck; // Adjust mass to prevent added weight
 
                 // Move the sticky collider to layer "NoCol"
+                savedLayer = stickyCollider.gameObject.layer;
                 SetCollidersToLayer(stickyCollider, "NoCol");
 
             }
@@ -423,9 +429,9 @@ namespace GarlaTro.GrenadeMod
                 // Set the local scale so the grenade's final world scale matches the saved scale
                 // This is essential to preserve the grenade's original size after parenting
                 transform.localScale = new Vector3(
-                    savedScale.x / transform.lossyScale.x,
-                    savedScale.y / transform.lossyScale.y,
-                    savedScale.z / transform.lossyScale.z
+                    savedScale.x / dummyParent.transform.lossyScale.x,
+                    savedScale.y / dummyParent.transform.lossyScale.y,
+                    savedScale.z / dummyParent.transform.lossyScale.z
                 );
 
                 // Position the grenade at the contact point and embed slightly into the surface
@@ -502,6 +508,8 @@ namespace GarlaTro.GrenadeMod
             {
                 // Remove the FixedJoint connection, allowing the grenade to behave freely
                 Destroy(stuckJoint);  // Destroying the FixedJoint will unjoint the grenade from the rigidbody
+                grenadeRigidbody.mass = savedMass;
+                stickyCollider.gameObject.layer = savedLayer;
             }
             else
             {

@@ -48,8 +48,7 @@ public class BeckerShotgunEjectorRod : FVRInteractiveObject
         base.UpdateInteraction(hand);
 
         // Keeps the rod on the line between the two points while held.
-        Vector3 b = base.GetClosestValidPoint(ForwardPoint.position, RearwardPoint.position, m_hand.Input.Pos);
-        base.transform.position = b;
+        base.transform.position = base.GetClosestValidPoint(ForwardPoint.position, RearwardPoint.position, m_hand.Input.Pos);
 
         m_currentHandleZ = base.transform.localPosition.z;
     }

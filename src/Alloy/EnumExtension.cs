@@ -13,8 +13,7 @@ namespace Alloy
             int iKeys = Convert.ToInt32(keys);
             int iFlag = Convert.ToInt32(flag);
 
-            var ret = (iKeys & iFlag) == iFlag;
-            return ret;
+            return (iKeys & iFlag) == iFlag;
         }
     }
 }

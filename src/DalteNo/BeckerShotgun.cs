@@ -139,7 +139,7 @@ namespace DalteNo
                 bool twoHandStabilized = base.IsTwoHandStabilized();
                 bool foregripStabilized = base.AltGrip != null;
                 bool shoulderStabilized = base.IsShoulderStabilized();
-                this.Recoil(twoHandStabilized, foregripStabilized, shoulderStabilized, (FVRFireArmRecoilProfile)null, 1f);
+                this.Recoil(twoHandStabilized, foregripStabilized, shoulderStabilized, null, 1f);
                 this.PlayAudioGunShot(this.FiringChamber.GetRound(), GM.CurrentPlayerBody.GetCurrentSoundEnvironment(), 1f);
                 if (GM.CurrentSceneSettings.IsAmmoInfinite || GM.CurrentPlayerBody.IsInfiniteAmmo)
                 {

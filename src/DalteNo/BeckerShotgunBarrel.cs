@@ -59,8 +59,7 @@ namespace DalteNo
             base.UpdateInteraction(hand);
 
             // Keeps the barrel on the line between the two points while the hand drags it.
-            Vector3 b = base.GetClosestValidPoint(ForwardPoint.position, RearwardPoint.position, m_hand.Input.Pos);
-            base.transform.position = b;
+            base.transform.position = base.GetClosestValidPoint(ForwardPoint.position, RearwardPoint.position, m_hand.Input.Pos);
 
             m_currentHandleZ = base.transform.localPosition.z;
         }

@@ -65,8 +65,7 @@ namespace DalteNo
             base.UpdateInteraction(hand);
 
             // Keeps the latch on the line between the fore and rear points while held.
-            Vector3 b = base.GetClosestValidPoint(Point_Fore.position, Point_Rear.position, m_hand.Input.Pos);
-            base.transform.position = b;
+            base.transform.position = base.GetClosestValidPoint(Point_Fore.position, Point_Rear.position, m_hand.Input.Pos);
 
             m_currentHandleZ = base.transform.localPosition.z;
 
@@ -76,8 +75,8 @@ namespace DalteNo
             {
                 // Tilts the rotating part left or right depending on which side of the latch the
                 // palm is on.
-                Vector3 vec = (base.transform.position - m_hand.PalmTransform.position).normalized;
-                if (Vector3.Dot(vec, base.transform.right) > 0f)
+                Vector3 palmToLatch = (base.transform.position - m_hand.PalmTransform.position).normalized;
+                if (Vector3.Dot(palmToLatch, base.transform.right) > 0f)
                 {
                     RotatingPart.localEulerAngles = RotatingPartLeftEulers;
                 }

@@ -15,8 +15,8 @@ namespace DalteNo
 			}
 			if (collider.gameObject.GetComponent<BreakActionSpeedloaderInsertTrigger>() != null)
 			{
-				BreakActionSpeedloaderInsertTrigger component = collider.gameObject.GetComponent<BreakActionSpeedloaderInsertTrigger>();
-				BreakActionWeapon weapon = component.Weapon;
+				BreakActionSpeedloaderInsertTrigger insertTrigger = collider.gameObject.GetComponent<BreakActionSpeedloaderInsertTrigger>();
+				BreakActionWeapon weapon = insertTrigger.Weapon;
 				if (weapon.RoundType != this.Loader.RoundType)
 				{
 					return;
@@ -35,8 +35,8 @@ namespace DalteNo
 						FVRLoadedRound round = this.Loader.RemoveRound(0);
 						// Clamp keeps the display index in range when there are more barrels than
 						// display bullets, e.g. 3 barrels and 2 bullets use indices 0, 1, 1.
-						Transform transform = this.Loader.DisplayBullets[Mathf.Clamp(i, 0, this.Loader.DisplayBullets.Length - 1)].transform;
-						weapon.Barrels[i].Chamber.Autochamber(round.LR_Class, transform.position, transform.rotation);
+						Transform displayBullet = this.Loader.DisplayBullets[Mathf.Clamp(i, 0, this.Loader.DisplayBullets.Length - 1)].transform;
+						weapon.Barrels[i].Chamber.Autochamber(round.LR_Class, displayBullet.position, displayBullet.rotation);
 						weapon.PlayAudioEvent((FirearmAudioEventType)20, 1f);
 					}
 				}

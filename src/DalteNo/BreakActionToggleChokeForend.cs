@@ -18,8 +18,8 @@ namespace DalteNo
 			}
 			else if (!hand.IsInStreamlinedMode && (hand.Input.TouchpadDown && hand.Input.TouchpadAxes.magnitude > 0.2f))
 			{
-				float num = Vector2.Angle(hand.Input.TouchpadAxes, Vector2.down);
-				if (num <= 45f)
+				float angle = Vector2.Angle(hand.Input.TouchpadAxes, Vector2.down);
+				if (angle <= 45f)
 				{
 					this.SwapState();
 				}
@@ -28,10 +28,9 @@ namespace DalteNo
 			// and not every frame. With BaseSpread 1 and ChokeMod 0.5 it stays at 0.5.
 			if (this.IsActive)
 			{
-				FVRFireArmChamber[] chambers = this.Chambers;
-				for (int i = 0; i < chambers.Length; i++)
+				for (int i = 0; i < this.Chambers.Length; i++)
 				{
-					FVRFireArmRound round = chambers[i].m_round;
+					FVRFireArmRound round = this.Chambers[i].m_round;
 					if (round != null && round.ProjectileSpread == this.BaseSpread)
 					{
 						round.ProjectileSpread = this.BaseSpread * this.ChokeMod;
@@ -42,10 +41,9 @@ namespace DalteNo
 			// rounds that arrived with a different spread.
 			if (!this.IsActive)
 			{
-				FVRFireArmChamber[] chambers = this.Chambers;
-				for (int i = 0; i < chambers.Length; i++)
+				for (int i = 0; i < this.Chambers.Length; i++)
 				{
-					FVRFireArmRound round = chambers[i].m_round;
+					FVRFireArmRound round = this.Chambers[i].m_round;
 					if (round != null && round.ProjectileSpread != this.BaseSpread)
 					{
 						round.ProjectileSpread = this.BaseSpread;

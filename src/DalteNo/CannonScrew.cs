@@ -26,12 +26,12 @@ namespace DalteNo
 			{
 				return;
 			}
-			Vector3 vector = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.up);
+			Vector3 handRight = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.up);
 			Vector3 from = Vector3.ProjectOnPlane(this.lastHandRight, base.transform.up);
 			// Signed angle in degrees, about the screw's up axis, between last frame's hand-right
 			// and this frame's. This turns the hand's twist into screw rotation.
-			float num = Mathf.Atan2(Vector3.Dot(base.transform.up, Vector3.Cross(vector, from)), Vector3.Dot(vector, from)) * 57.29578f;
-			this.m_curRot -= num;
+			float twist = Mathf.Atan2(Vector3.Dot(base.transform.up, Vector3.Cross(handRight, from)), Vector3.Dot(handRight, from)) * Mathf.Rad2Deg;
+			this.m_curRot -= twist;
 			this.m_curRot = Mathf.Clamp(this.m_curRot, this.ScrewMinMaxRot.x, this.ScrewMinMaxRot.y);
 			Vector3 localEulerAngles = base.transform.localEulerAngles;
 			localEulerAngles.y = this.m_curRot;
@@ -47,21 +47,21 @@ namespace DalteNo
 			}
 			// With MinMaxAngles (0, 20) and t 0.5 the linked object is set to 10 degrees on each
 			// enabled axis.
-			float num2 = Mathf.Lerp(this.MinMaxAngles.x, this.MinMaxAngles.y, t);
+			float objectAngle = Mathf.Lerp(this.MinMaxAngles.x, this.MinMaxAngles.y, t);
 			if (this.ObjectToRotate != null)
 			{
-				Vector3 localEulerAngles2 = this.ObjectToRotate.localEulerAngles;
+				Vector3 objectEulerAngles = this.ObjectToRotate.localEulerAngles;
 				if (this.IsXAxisRot)
 				{
-					localEulerAngles2.x = num2;
+					objectEulerAngles.x = objectAngle;
 				}
 				if (this.IsYAxisRot)
 				{
-					localEulerAngles2.y = num2;
+					objectEulerAngles.y = objectAngle;
 				}
-				this.ObjectToRotate.localEulerAngles = localEulerAngles2;
+				this.ObjectToRotate.localEulerAngles = objectEulerAngles;
 			}
-			this.lastHandRight = vector;
+			this.lastHandRight = handRight;
 		}
 
 		private float m_curRot;

@@ -24,15 +24,15 @@ namespace DalteNo
 			{
 				return;
 			}
-			Vector3 normalized = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.right).normalized;
+			Vector3 handRight = Vector3.ProjectOnPlane(hand.Input.FilteredRight, base.transform.right).normalized;
 			Vector3 from = Vector3.ProjectOnPlane(this.lastHandRight, base.transform.right).normalized;
 			// Signed twist of the hand about the wheel's right axis since last frame. Both vectors
 			// are normalised so the angle does not depend on their length.
-			float num = Mathf.Atan2(Vector3.Dot(base.transform.right, Vector3.Cross(from, normalized)), Vector3.Dot(from, normalized)) * 57.29578f;
+			float twist = Mathf.Atan2(Vector3.Dot(base.transform.right, Vector3.Cross(from, handRight)), Vector3.Dot(from, handRight)) * Mathf.Rad2Deg;
 			// Caps the turn at 15 degrees per frame, which limits jumps from tracking glitches or
 			// wrap-around.
-			num = Mathf.Clamp(num, -15f, 15f);
-			this.m_wheelRot += num;
+			twist = Mathf.Clamp(twist, -15f, 15f);
+			this.m_wheelRot += twist;
 			// The wheel angle wraps within 0 to 360, while the traverse angle keeps adding up
 			// without wrapping.
 			this.m_wheelRot = Mathf.Repeat(this.m_wheelRot, 360f);
@@ -40,19 +40,19 @@ namespace DalteNo
 			localEulerAngles.x = this.m_wheelRot;
 			base.transform.localEulerAngles = localEulerAngles;
 			// With TraverseMultiplier 0.5, a 10 degree wheel turn swings the gun 5 degrees.
-			float num2 = num * this.TraverseMultiplier;
-			this.m_traverseRot += num2;
+			float traverseDelta = twist * this.TraverseMultiplier;
+			this.m_traverseRot += traverseDelta;
 			if (this.ClampTraverse)
 			{
 				this.m_traverseRot = Mathf.Clamp(this.m_traverseRot, this.TraverseLimits.x, this.TraverseLimits.y);
 			}
 			if (this.ObjectToRotate != null)
 			{
-				Vector3 localEulerAngles2 = this.ObjectToRotate.localEulerAngles;
-				localEulerAngles2.y = this.m_traverseRot;
-				this.ObjectToRotate.localEulerAngles = localEulerAngles2;
+				Vector3 objectEulerAngles = this.ObjectToRotate.localEulerAngles;
+				objectEulerAngles.y = this.m_traverseRot;
+				this.ObjectToRotate.localEulerAngles = objectEulerAngles;
 			}
-			this.lastHandRight = normalized;
+			this.lastHandRight = handRight;
 		}
 
 		private Vector3 lastHandRight;

@@ -74,12 +74,12 @@ namespace DalteNo
 							{
 								// One notifier per surface is shared by every grenade stuck to it,
 								// and a new one is added only if none exists.
-								CSGDestroyNotifier csgdestroyNotifier = this.parentObject.GetComponent<CSGDestroyNotifier>();
-								if (csgdestroyNotifier == null)
+								CSGDestroyNotifier notifier = this.parentObject.GetComponent<CSGDestroyNotifier>();
+								if (notifier == null)
 								{
-									csgdestroyNotifier = this.parentObject.AddComponent<CSGDestroyNotifier>();
+									notifier = this.parentObject.AddComponent<CSGDestroyNotifier>();
 								}
-								csgdestroyNotifier.OnDestroyed += this.OnDestroyUnstickGrenade;
+								notifier.OnDestroyed += this.OnDestroyUnstickGrenade;
 							}
 						}
 					}
@@ -92,8 +92,8 @@ namespace DalteNo
 		{
 			// Distance from the contact to the nearest point on the sticky collider. Contacts
 			// farther than stickingDistance do not stick.
-			float num = Vector3.Distance(contactPoint, this.stickyCollider.ClosestPoint(contactPoint));
-			return num < this.stickingDistance;
+			float distance = Vector3.Distance(contactPoint, this.stickyCollider.ClosestPoint(contactPoint));
+			return distance < this.stickingDistance;
 		}
 
 		private void StickToSurface(Collision collision, ContactPoint contact)
@@ -112,17 +112,17 @@ namespace DalteNo
 			Vector3 lossyScale = base.transform.lossyScale;
 			Rigidbody attachedRigidbody = collision.rigidbody;
 			// The contact normal points out of the surface, so the grenade is moved against it.
-			Vector3 b = -contact.normal * this.embeddingDistance;
+			Vector3 embedOffset = -contact.normal * this.embeddingDistance;
 			// On a moving body a FixedJoint with unlimited break force keeps the grenade attached
 			// while the body moves.
 			if (attachedRigidbody != null)
 			{
-				base.transform.position = contact.point + b;
+				base.transform.position = contact.point + embedOffset;
 				// Any earlier joint is removed first so only one joint ever links the grenade.
-				FixedJoint component = base.GetComponent<FixedJoint>();
-				if (component != null)
+				FixedJoint existingJoint = base.GetComponent<FixedJoint>();
+				if (existingJoint != null)
 				{
-					UnityEngine.Object.Destroy(component);
+					UnityEngine.Object.Destroy(existingJoint);
 				}
 				FixedJoint fixedJoint = base.gameObject.AddComponent<FixedJoint>();
 				fixedJoint.connectedBody = attachedRigidbody;
@@ -141,16 +141,16 @@ namespace DalteNo
 			}
 			// On static geometry the grenade is parented under a DummyParent at the contact.
 			// FVRUpdate looks for that exact name to unstick it on pickup.
-			GameObject gameObject = new GameObject("DummyParent");
-			gameObject.transform.position = contact.point;
-			gameObject.transform.rotation = collision.transform.rotation;
+			GameObject dummyParent = new GameObject("DummyParent");
+			dummyParent.transform.position = contact.point;
+			dummyParent.transform.rotation = collision.transform.rotation;
 			this.grenadeRigidbody.isKinematic = true;
-			gameObject.transform.SetParent(collision.transform, true);
-			base.transform.SetParent(gameObject.transform, false);
+			dummyParent.transform.SetParent(collision.transform, true);
+			base.transform.SetParent(dummyParent.transform, false);
 			// Sets local scale so the world scale stays the same under the new parent, which
 			// cancels the parent's own scale.
-			base.transform.localScale = new Vector3(lossyScale.x / gameObject.transform.lossyScale.x, lossyScale.y / gameObject.transform.lossyScale.y, lossyScale.z / gameObject.transform.lossyScale.z);
-			base.transform.position = contact.point + b;
+			base.transform.localScale = new Vector3(lossyScale.x / dummyParent.transform.lossyScale.x, lossyScale.y / dummyParent.transform.lossyScale.y, lossyScale.z / dummyParent.transform.lossyScale.z);
+			base.transform.position = contact.point + embedOffset;
 			base.transform.rotation = this.savedRotation;
 		}
 
@@ -196,17 +196,17 @@ namespace DalteNo
 			}
 			if (this.parentObject != null)
 			{
-				CSGDestroyNotifier component = this.parentObject.GetComponent<CSGDestroyNotifier>();
-				if (component != null)
+				CSGDestroyNotifier notifier = this.parentObject.GetComponent<CSGDestroyNotifier>();
+				if (notifier != null)
 				{
-					component.OnDestroyed -= this.OnDestroyUnstickGrenade;
+					notifier.OnDestroyed -= this.OnDestroyUnstickGrenade;
 				}
 				this.parentObject = null;
 			}
-			FixedJoint component2 = base.GetComponent<FixedJoint>();
-			if (component2 != null)
+			FixedJoint joint = base.GetComponent<FixedJoint>();
+			if (joint != null)
 			{
-				UnityEngine.Object.Destroy(component2);
+				UnityEngine.Object.Destroy(joint);
 				this.grenadeRigidbody.mass = this.savedMass;
 				this.stickyCollider.gameObject.layer = this.savedLayer;
 			}
@@ -241,10 +241,10 @@ namespace DalteNo
 			// Unsubscribes so the surface's notifier does not call into a destroyed grenade.
 			if (this.parentObject != null)
 			{
-				CSGDestroyNotifier component = this.parentObject.GetComponent<CSGDestroyNotifier>();
-				if (component != null)
+				CSGDestroyNotifier notifier = this.parentObject.GetComponent<CSGDestroyNotifier>();
+				if (notifier != null)
 				{
-					component.OnDestroyed -= this.OnDestroyUnstickGrenade;
+					notifier.OnDestroyed -= this.OnDestroyUnstickGrenade;
 				}
 			}
 		}
@@ -278,12 +278,11 @@ namespace DalteNo
 			this.interactiveObject = base.GetComponent<FVRInteractiveObject>();
 			if (this.UsesArmedPfx)
 			{
-				ParticleSystem[] pfx = this.Pfx;
-				for (int i = 0; i < pfx.Length; i++)
+				for (int i = 0; i < this.Pfx.Length; i++)
 				{
-					if (pfx[i].isPlaying)
+					if (this.Pfx[i].isPlaying)
 					{
-						pfx[i].Stop();
+						this.Pfx[i].Stop();
 					}
 				}
 			}
@@ -332,10 +331,10 @@ namespace DalteNo
 					this.parentObject.GetComponent<CSGDestroyNotifier>().OnDestroyed -= this.OnDestroyUnstickGrenade;
 				}
 				this.parentObject = null;
-				FixedJoint component = base.GetComponent<FixedJoint>();
-				if (component != null)
+				FixedJoint joint = base.GetComponent<FixedJoint>();
+				if (joint != null)
 				{
-					UnityEngine.Object.Destroy(component);
+					UnityEngine.Object.Destroy(joint);
 					this.grenadeRigidbody.mass = this.savedMass;
 					this.stickyCollider.gameObject.layer = this.savedLayer;
 					this.grenadeRigidbody.isKinematic = false;
@@ -346,9 +345,9 @@ namespace DalteNo
 				}
 				else if (base.transform.parent != null && base.transform.parent.gameObject.name == "DummyParent")
 				{
-					GameObject gameObject = base.transform.parent.gameObject;
+					GameObject dummyParent = base.transform.parent.gameObject;
 					base.transform.SetParent(null, true);
-					UnityEngine.Object.Destroy(gameObject);
+					UnityEngine.Object.Destroy(dummyParent);
 					this.grenadeRigidbody.isKinematic = false;
 					this.grenadeRigidbody.detectCollisions = true;
 					this.grenadeRigidbody.useGravity = true;
@@ -400,30 +399,30 @@ namespace DalteNo
 					if (!this.m_hasSploded)
 					{
 						this.m_hasSploded = true;
-						foreach (ParticleSystem particleSystem2 in this.Pfx)
+						foreach (ParticleSystem particleSystem in this.Pfx)
 						{
-							if (particleSystem2.isPlaying)
+							if (particleSystem.isPlaying)
 							{
-								particleSystem2.Stop();
+								particleSystem.Stop();
 							}
 						}
 						for (int j = 0; j < this.SpawnOnSplode.Count; j++)
 						{
-							GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.SpawnOnSplode[j], base.transform.position, Quaternion.identity);
-							Explosion component2 = gameObject2.GetComponent<Explosion>();
-							if (component2 != null)
+							GameObject spawned = UnityEngine.Object.Instantiate<GameObject>(this.SpawnOnSplode[j], base.transform.position, Quaternion.identity);
+							Explosion explosion = spawned.GetComponent<Explosion>();
+							if (explosion != null)
 							{
-								component2.IFF = this.IFF;
+								explosion.IFF = this.IFF;
 							}
-							ExplosionSound component3 = gameObject2.GetComponent<ExplosionSound>();
-							if (component3 != null)
+							ExplosionSound explosionSound = spawned.GetComponent<ExplosionSound>();
+							if (explosionSound != null)
 							{
-								component3.IFF = this.IFF;
+								explosionSound.IFF = this.IFF;
 							}
-							GrenadeExplosion component4 = gameObject2.GetComponent<GrenadeExplosion>();
-							if (component4 != null)
+							GrenadeExplosion grenadeExplosion = spawned.GetComponent<GrenadeExplosion>();
+							if (grenadeExplosion != null)
 							{
-								component4.IFF = this.IFF;
+								grenadeExplosion.IFF = this.IFF;
 							}
 						}
 					}
@@ -442,17 +441,17 @@ namespace DalteNo
 				}
 				if (this.UsesStagedDetonation)
 				{
-					foreach (CappedStickyGrenade.CSGDetonationStage csgdetonationStage in this.DetonationStages)
+					foreach (CappedStickyGrenade.CSGDetonationStage stage in this.DetonationStages)
 					{
 						// Each stage fires once when the fuse reaches its threshold. Stages can
 						// fire in any order, several in one frame, and alongside the main
 						// explosion.
-						if (!csgdetonationStage.HasFired && this.m_fuseTime <= csgdetonationStage.FireWhenFuseHits)
+						if (!stage.HasFired && this.m_fuseTime <= stage.FireWhenFuseHits)
 						{
-							csgdetonationStage.HasFired = true;
-							foreach (GameObject gameObject3 in csgdetonationStage.PrefabToSpawn)
+							stage.HasFired = true;
+							foreach (GameObject prefab in stage.PrefabToSpawn)
 							{
-								UnityEngine.Object.Instantiate<GameObject>(gameObject3, base.transform.position, base.transform.rotation);
+								UnityEngine.Object.Instantiate<GameObject>(prefab, base.transform.position, base.transform.rotation);
 							}
 						}
 					}
@@ -469,7 +468,7 @@ namespace DalteNo
 			{
 				return;
 			}
-			if ((double)this.grenadeRigidbody.velocity.magnitude >= (double)this.minimumStickVelocity)
+			if (this.grenadeRigidbody.velocity.magnitude >= this.minimumStickVelocity)
 			{
 				this.canStick = true;
 				return;

@@ -27,7 +27,7 @@ namespace DalteNo {
         private bool LauncherModeEnabled;
         private float oldSpread;
         private GameObject oldProjectile;
-        private int oldRoundCount;
+        private int oldProjectileCount;
         private bool ReadyToReplaceRound = false;
 
         [Header("Burst")]
@@ -74,10 +74,10 @@ namespace DalteNo {
             // Records the normal shell's spread, projectile and count from the first chambered
             // round, once (a shell fires at least one projectile). LoadShell restores them after a
             // grenade.
-            if (oldRoundCount == 0 && Shotgun.Chamber.m_round != null) {
+            if (oldProjectileCount == 0 && Shotgun.Chamber.m_round != null) {
                 oldSpread = Shotgun.Chamber.m_round.ProjectileSpread;
                 oldProjectile = Shotgun.Chamber.m_round.BallisticProjectilePrefab;
-                oldRoundCount = Shotgun.Chamber.m_round.NumProjectiles;
+                oldProjectileCount = Shotgun.Chamber.m_round.NumProjectiles;
             }
         }
 
@@ -141,7 +141,7 @@ namespace DalteNo {
             round.ProjectileSpread = oldSpread;
             round.BallisticProjectilePrefab = oldProjectile;
             round.ProjectilePrefab = oldProjectile;
-            round.NumProjectiles = oldRoundCount;
+            round.NumProjectiles = oldProjectileCount;
         }
 
         /// <summary>

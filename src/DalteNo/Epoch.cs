@@ -258,9 +258,9 @@ namespace DalteNo
             //Classic fire stuff
             FireMuzzleSmoke();
             bool twoHands = IsTwoHandStabilized();
-            bool hasTrigger = AltGrip != null;
-            bool foregripStabilized = IsShoulderStabilized();
-            Recoil(twoHands, hasTrigger, foregripStabilized);
+            bool foregripStabilized = AltGrip != null;
+            bool shoulderStabilized = IsShoulderStabilized();
+            Recoil(twoHands, foregripStabilized, shoulderStabilized);
             m_pool_shot.PlayClip(AudioClipSet.Shots_Main, MuzzlePos.position);
             m_pool_tail.PlayClipPitchOverride(SM.GetTailSet(TailClass, GM.CurrentPlayerBody.GetCurrentSoundEnvironment()), GetMuzzle().position, AudioClipSet.TailPitchMod_Main);
             // Each shot takes one round from the cell; with infinite ammo it is given back.

@@ -27,10 +27,10 @@ namespace DalteNo
                 return;
             }
 
-            Vector2 vector = hand.Input.TouchpadAxes;
+            Vector2 touchpadAxes = hand.Input.TouchpadAxes;
             // In streamlined mode the BY button toggles. Otherwise it takes a touchpad press at
             // least 0.2 from centre and within 45 degrees of left.
-            if ((hand.IsInStreamlinedMode && hand.Input.BYButtonDown) || (hand.Input.TouchpadDown && vector.magnitude > 0.2f && Vector2.Angle(vector, Vector2.left) <= 45f))
+            if ((hand.IsInStreamlinedMode && hand.Input.BYButtonDown) || (hand.Input.TouchpadDown && touchpadAxes.magnitude > 0.2f && Vector2.Angle(touchpadAxes, Vector2.left) <= 45f))
             {
                 Toggle();
             }

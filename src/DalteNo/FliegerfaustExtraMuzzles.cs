@@ -49,10 +49,10 @@ namespace DalteNo
                         // Averaging three unit-circle samples pulls the offset toward the centre.
                         // Spread scales it in degrees.
                         Vector2 randValue = (UnityEngine.Random.insideUnitCircle + UnityEngine.Random.insideUnitCircle + UnityEngine.Random.insideUnitCircle) * 0.33333334f * Spread;
-                        GameObject gameObject = UnityEngine.Object.Instantiate(ProjectilePrefab, Muzzles1[i].position, Gun.GetMuzzle().rotation);
-                        BallisticProjectile ballisticProjectile = gameObject.GetComponent<BallisticProjectile>(); //Grab projectile
+                        GameObject projectileObject = UnityEngine.Object.Instantiate(ProjectilePrefab, Muzzles1[i].position, Gun.GetMuzzle().rotation);
+                        BallisticProjectile ballisticProjectile = projectileObject.GetComponent<BallisticProjectile>(); //Grab projectile
                         ballisticProjectile.transform.Rotate(new Vector3(randValue.x, randValue.y, 0f));
-                        ballisticProjectile.Fire(gameObject.transform.forward, Gun); //fiiiiiiire
+                        ballisticProjectile.Fire(projectileObject.transform.forward, Gun); //fiiiiiiire
                     }
                     CurDelay = MuzzleDelay; //Reset our delay
                 }
@@ -79,10 +79,10 @@ namespace DalteNo
             for (int i = 0; i < 4; i++) //do exactly what we did inside ShotFired above, but instead for the second set of muzzles.
             {
                 Vector2 randValue = (UnityEngine.Random.insideUnitCircle + UnityEngine.Random.insideUnitCircle + UnityEngine.Random.insideUnitCircle) * 0.33333334f * Spread;
-                GameObject gameObject = UnityEngine.Object.Instantiate(ProjectilePrefab, Muzzles2[i].position, Gun.GetMuzzle().rotation);
-                BallisticProjectile ballisticProjectile = gameObject.GetComponent<BallisticProjectile>();
+                GameObject projectileObject = UnityEngine.Object.Instantiate(ProjectilePrefab, Muzzles2[i].position, Gun.GetMuzzle().rotation);
+                BallisticProjectile ballisticProjectile = projectileObject.GetComponent<BallisticProjectile>();
                 ballisticProjectile.transform.Rotate(new Vector3(randValue.x, randValue.y, 0f));
-                ballisticProjectile.Fire(gameObject.transform.forward, Gun);
+                ballisticProjectile.Fire(projectileObject.transform.forward, Gun);
             }
             // Recoil for the delayed volley is at half scale.
             Gun.Recoil(Gun.IsTwoHandStabilized(), Gun.IsForegripStabilized(), Gun.IsShoulderStabilized(), null, 0.5f);

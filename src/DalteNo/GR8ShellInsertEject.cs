@@ -47,11 +47,10 @@ namespace DalteNo
         public override void UpdateInteraction(FVRViveHand hand)
         {
             base.UpdateInteraction(hand);
-            Vector3 vector = CG.transform.InverseTransformPoint(hand.Input.Pos);
+            Vector3 localHandPos = CG.transform.InverseTransformPoint(hand.Input.Pos);
             // Hand position is read in the rifle's local space and clamped so the shell cannot
             // travel past either chamber point.
-            float b = Mathf.Clamp(vector.z, ChamberPoint_Back.localPosition.z, ChamberPoint_Forward.localPosition.z);
-            m_tarZ = b;
+            m_tarZ = Mathf.Clamp(localHandPos.z, ChamberPoint_Back.localPosition.z, ChamberPoint_Forward.localPosition.z);
         }
 
         public override void EndInteraction(FVRViveHand hand)
@@ -97,7 +96,7 @@ namespace DalteNo
                 //BACK->FORWARD=IN
                 float dis_toZBack = Mathf.Abs(m_curZ - ChamberPoint_Back.localPosition.z);
                 float dis_toZForward = Mathf.Abs(m_curZ - ChamberPoint_Forward.localPosition.z);
-                ChamberSlideState temp = CSState;
+                ChamberSlideState prevState = CSState;
 
                 // Within ZThreshold of an end the state is Out or In; anywhere between is Middle.
                 if (dis_toZBack < ZThreshold)
@@ -115,7 +114,7 @@ namespace DalteNo
 
                 // Transitions are compared with the previous state so each sound and action
                 // happens once per crossing.
-                if (CSState == ChamberSlideState.Out && temp != ChamberSlideState.Out)
+                if (CSState == ChamberSlideState.Out && prevState != ChamberSlideState.Out)
                 {
                     CG.PlayAudioAsHandling(AudEvent_ShellOut, transform.position);
                     // The round is ejected only if the handle has been held over 0.2 seconds, so a
@@ -133,7 +132,7 @@ namespace DalteNo
                         CG.FixCOM();
                     }
                 }
-                else if (CSState == ChamberSlideState.In && temp != ChamberSlideState.In)
+                else if (CSState == ChamberSlideState.In && prevState != ChamberSlideState.In)
                 {
                     CG.PlayAudioAsHandling(AudEvent_ShellIn, transform.position);
                     // Pushing fully in releases the grab so the hand cannot keep dragging a seated
@@ -141,11 +140,11 @@ namespace DalteNo
                     ForceBreakInteraction();
                     CG.FixCOM();
                 }
-                else if (CSState == ChamberSlideState.Middle && temp == ChamberSlideState.In)
+                else if (CSState == ChamberSlideState.Middle && prevState == ChamberSlideState.In)
                 {
                     CG.PlayAudioAsHandling(AudEvent_ShellOutStart, transform.position);
                 }
-                else if (CSState == ChamberSlideState.Middle && temp == ChamberSlideState.Out)
+                else if (CSState == ChamberSlideState.Middle && prevState == ChamberSlideState.Out)
                 {
                     CG.PlayAudioAsHandling(AudEvent_ShellInStart, transform.position);
                 }

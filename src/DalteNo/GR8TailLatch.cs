@@ -63,20 +63,20 @@ namespace DalteNo
             Vector3 vec = hand.Input.Pos - this.transform.position;
             vec = Vector3.ProjectOnPlane(vec, BaseZeroDir.up);
 
-            float num = GetSignedAngle(vec, BaseZeroDir.forward, BaseZeroDir.up);
-            num = Mathf.Clamp(num, RotMin, RotMax);
-            m_tarRot = num;
+            float angle = GetSignedAngle(vec, BaseZeroDir.forward, BaseZeroDir.up);
+            angle = Mathf.Clamp(angle, RotMin, RotMax);
+            m_tarRot = angle;
         }
 
         public override void EndInteraction(FVRViveHand hand)
         {
             base.EndInteraction(hand);
 
-            float dis_toZMin = Mathf.Abs(m_curRot - RotMin);
-            float dis_toZMax = Mathf.Abs(m_curRot - RotMax);
+            float dis_toRotMin = Mathf.Abs(m_curRot - RotMin);
+            float dis_toRotMax = Mathf.Abs(m_curRot - RotMax);
 
             // On release the latch snaps to whichever end is nearer; an exact tie goes to RotMax.
-            if (dis_toZMin < dis_toZMax)
+            if (dis_toRotMin < dis_toRotMax)
             {
                 m_tarRot = RotMin;
             }
@@ -96,13 +96,13 @@ namespace DalteNo
                 m_curRot = Mathf.MoveTowards(m_curRot, m_tarRot, Time.deltaTime * 900.0f);
                 this.transform.localEulerAngles = new Vector3(0, m_curRot, 0);
 
-                float dis_toZMin = Mathf.Abs(m_curRot - RotMin);
-                float dis_toZMax = Mathf.Abs(m_curRot - RotMax);
-                CGLatchState temp = LState;
+                float dis_toRotMin = Mathf.Abs(m_curRot - RotMin);
+                float dis_toRotMax = Mathf.Abs(m_curRot - RotMax);
+                CGLatchState prevState = LState;
 
                 // Within 1 degree of an end the latch counts as at that end; IsMinOpen decides
                 // which end is Open.
-                if (dis_toZMin < 1f)
+                if (dis_toRotMin < 1f)
                 {
                     if (IsMinOpen)
                     {
@@ -113,7 +113,7 @@ namespace DalteNo
                         LState = CGLatchState.Closed;
                     }
                 }
-                else if (dis_toZMax < 1f)
+                else if (dis_toRotMax < 1f)
                 {
                     if (IsMinOpen)
                     {
@@ -129,11 +129,11 @@ namespace DalteNo
                     LState = CGLatchState.Middle;
                 }
 
-                if (LState == CGLatchState.Closed && temp != CGLatchState.Closed)
+                if (LState == CGLatchState.Closed && prevState != CGLatchState.Closed)
                 {
                     CG.PlayAudioAsHandling(AudEvent_Close, transform.position);
                 }
-                else if (LState == CGLatchState.Open && temp != CGLatchState.Open)
+                else if (LState == CGLatchState.Open && prevState != CGLatchState.Open)
                 {
                     CG.PlayAudioAsHandling(AudEvent_Open, transform.position);
                 }
@@ -148,9 +148,9 @@ namespace DalteNo
         {
             from = Vector3.ProjectOnPlane(from, axis).normalized;
             Vector3 rhs = Vector3.Cross(axis, to);
-            float d = Mathf.Sign(Vector3.Dot(from, rhs));
-            float num = Vector3.Angle(from, to);
-            return num * d;
+            float sign = Mathf.Sign(Vector3.Dot(from, rhs));
+            float angle = Vector3.Angle(from, to);
+            return angle * sign;
         }
     }
 }

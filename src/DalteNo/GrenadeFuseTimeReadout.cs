@@ -43,8 +43,8 @@ namespace DalteNo
                     if (Grenade.m_fuse_tick <= 0f)
                     {
                         Grenade.m_fuse_tick = Mathf.Lerp(Grenade.m_fuse_StartRefire, Grenade.m_fuse_EndRefire, lerpFactor);
-                        float num = Mathf.Lerp(PitchStart, PitchEnd, lerpFactor);
-                        SM.PlayCoreSoundOverrides(FVRPooledAudioType.Generic, Grenade.AudEvent_FusePulse, Grenade.transform.position, new Vector2(1f, 1f), new Vector2(num, num));
+                        float pitch = Mathf.Lerp(PitchStart, PitchEnd, lerpFactor);
+                        SM.PlayCoreSoundOverrides(FVRPooledAudioType.Generic, Grenade.AudEvent_FusePulse, Grenade.transform.position, new Vector2(1f, 1f), new Vector2(pitch, pitch));
                         Grenade.FusePSystem.Emit(2);
                     }
 
@@ -82,12 +82,12 @@ namespace DalteNo
                 //also update the start fuse time for the var time fuze if the grenade's not already been activated, so that they don't have to set the same fuze time twice.
                 if (Grenade.m_isLeverReleased == false)
                 {
-                    float textValue = FuzeTimes[FuzeTimeIndex];
-                    Grenade.DefaultFuse.x = textValue;
-                    Grenade.DefaultFuse.y = textValue;
-                    Grenade.m_startFuseTime = textValue;
-                    Grenade.m_fuseTime = textValue;
-                    Text.text = textValue.ToString("F1") + "s";
+                    float fuzeTime = FuzeTimes[FuzeTimeIndex];
+                    Grenade.DefaultFuse.x = fuzeTime;
+                    Grenade.DefaultFuse.y = fuzeTime;
+                    Grenade.m_startFuseTime = fuzeTime;
+                    Grenade.m_fuseTime = fuzeTime;
+                    Text.text = fuzeTime.ToString("F1") + "s";
                 }
 
                 

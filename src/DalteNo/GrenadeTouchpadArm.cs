@@ -23,17 +23,17 @@ namespace DalteNo
                 return;
             }
 
-            Vector2 vector = this.Hand.Input.TouchpadAxes;
+            Vector2 touchpadAxes = this.Hand.Input.TouchpadAxes;
 
             // Check arming conditions
-            bool condition1 = this.Hand.IsInStreamlinedMode && this.Hand.Input.AXButtonPressed;
+            bool buttonPressed = this.Hand.IsInStreamlinedMode && this.Hand.Input.AXButtonPressed;
             // The press must be outside the 0.2 dead zone and within 45 degrees of straight down,
             // which covers the bottom quarter of the pad.
-            bool condition2 = this.Hand.Input.TouchpadPressed && vector.magnitude > 0.2f && Vector2.Angle(vector, Vector2.down) <= 45f;
+            bool touchpadPressed = this.Hand.Input.TouchpadPressed && touchpadAxes.magnitude > 0.2f && Vector2.Angle(touchpadAxes, Vector2.down) <= 45f;
 
             // This runs on every frame the input is held, so the rings and lever are triggered
             // again on each of those frames.
-            if (condition1 || condition2)
+            if (buttonPressed || touchpadPressed)
             {
                 foreach (PinnedGrenadeRing pinnedGrenadeRing in this.Grenade.m_rings)
                 {

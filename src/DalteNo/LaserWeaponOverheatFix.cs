@@ -121,24 +121,24 @@ namespace DalteNo
 
                 if (cell.FuelAmountLeft < (cell.MaximumEnergyCapacity * WarningFraction))
                 {
-                    // Example: capacity 100, fuel 20, WarningFraction 0.4. num1 = 0.2 and the
+                    // Example: capacity 100, fuel 20, WarningFraction 0.4. fuelFraction = 0.2 and the
                     // ratio is 0.5, so emission is 30 - 15 = 15, volume is 0.25 and pitch is
                     // Lerp(1.5, 1, 0.5) = 1.25.
-                    float num1 = cell.FuelAmountLeft / cell.MaximumEnergyCapacity;
+                    float fuelFraction = cell.FuelAmountLeft / cell.MaximumEnergyCapacity;
 
                     foreach (ParticleSystem par in WarningParticles)
                     {
                         if (!par.isPlaying) par.Play();
                         var em = par.emission;
-                        em.rateOverTime = MaxEmission - MaxEmission * (num1 / WarningFraction);
+                        em.rateOverTime = MaxEmission - MaxEmission * (fuelFraction / WarningFraction);
                     }
 
                     if (WarningSounds != null)
                     {
-                        WarningSounds.volume = MaxSoundVolume - (MaxSoundVolume * (num1 / WarningFraction));
+                        WarningSounds.volume = MaxSoundVolume - (MaxSoundVolume * (fuelFraction / WarningFraction));
 
                         // Only the pitch ratio is clamped to 0..1.
-                        float soundPercent = Mathf.Clamp01(num1 / WarningFraction);
+                        float soundPercent = Mathf.Clamp01(fuelFraction / WarningFraction);
                         WarningSounds.pitch = Mathf.Lerp(MaxPitch, MinPitch, soundPercent);
                     }
                 }

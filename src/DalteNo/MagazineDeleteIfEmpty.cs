@@ -18,10 +18,9 @@ namespace DalteNo {
 
             if (!Magazine.HasARound())
             {
-                var tempMag = Magazine;
                 // Eject first so the gun lets go of the magazine before its object is destroyed.
                 Magazine.FireArm.EjectMag(false);
-                GameObject.Destroy(tempMag.gameObject);
+                GameObject.Destroy(Magazine.gameObject);
             }
         }
     }

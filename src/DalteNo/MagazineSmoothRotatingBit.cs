@@ -65,7 +65,7 @@ namespace DalteNo
             int missing = Mag.m_capacity - Mag.m_numRounds;
             // m_capacity must be above zero. Example: 0 to 360 over 30 rounds is 12 degrees per
             // round, so 10 rounds missing gives 120.
-            float anglePerRound = (RotateEmpty - RotateFull) / (float)Mag.m_capacity;
+            float anglePerRound = (RotateEmpty - RotateFull) / Mag.m_capacity;
             _targetAngle = RotateFull + (missing * anglePerRound);
 
             if (instant)

@@ -18,48 +18,47 @@ namespace DalteNo
         [ContextMenu("Migrate")]
         public void Migrate()
         {
-            var t = Target;
-            t.MP.HandPoint = Base.MP.HandPoint;
-            t.MP.EndPoint = Base.MP.EndPoint;
-            t.MP.BaseDamageBCP = Base.MP.BaseDamageBCP;
-            t.MP.HighDamageBCP = Base.MP.HighDamageBCP;
-            t.MP.StabDamageBCP = Base.MP.StabDamageBCP;
-            t.MP.TearDamageBCP = Base.MP.TearDamageBCP;
+            Target.MP.HandPoint = Base.MP.HandPoint;
+            Target.MP.EndPoint = Base.MP.EndPoint;
+            Target.MP.BaseDamageBCP = Base.MP.BaseDamageBCP;
+            Target.MP.HighDamageBCP = Base.MP.HighDamageBCP;
+            Target.MP.StabDamageBCP = Base.MP.StabDamageBCP;
+            Target.MP.TearDamageBCP = Base.MP.TearDamageBCP;
             // Arrays and object references are assigned, not cloned, so afterwards both objects
             // share the same arrays and point at Base's colliders.
-            t.MP.HighDamageColliders = Base.MP.HighDamageColliders;
-            t.MP.HighDamageVectors = Base.MP.HighDamageVectors;
-            t.MP.DoesCyclePosePoints = Base.MP.DoesCyclePosePoints;
-            t.MP.PosePoints = Base.MP.PosePoints;
-            t.MP.IsThrownDisposable = Base.MP.IsThrownDisposable;
-            t.MP.m_isThrownAutoAim = Base.MP.m_isThrownAutoAim;
-            t.MP.ThrownDetectMask = Base.MP.ThrownDetectMask;
-            t.MP.StartThrownDisposalTickdownOnSpawn = Base.MP.StartThrownDisposalTickdownOnSpawn;
-            t.MP.IsLongThrowable = Base.MP.IsLongThrowable;
-            t.MP.IsThrowableDirInverted = Base.MP.IsThrowableDirInverted;
-            t.MP.CanNewStab = Base.MP.CanNewStab;
-            t.MP.BladeLength = Base.MP.BladeLength;
-            t.MP.MassWhileStabbed = Base.MP.MassWhileStabbed;
-            t.MP.StabDirection = Base.MP.StabDirection;
-            t.MP.StabAngularThreshold = Base.MP.StabAngularThreshold;
-            t.MP.StabColliders = Base.MP.StabColliders;
-            t.MP.StabVelocityRequirement = Base.MP.StabVelocityRequirement;
-            t.MP.CanTearOut = Base.MP.CanTearOut;
-            t.MP.TearOutVelThreshold = Base.MP.TearOutVelThreshold;
-            t.MP.CanNewLodge = Base.MP.CanNewLodge;
-            t.MP.LodgeDepth = Base.MP.LodgeDepth;
-            t.MP.MassWhileLodged = Base.MP.MassWhileLodged;
-            t.MP.LodgeDirections = Base.MP.LodgeDirections;
-            t.MP.LodgeColliders = Base.MP.LodgeColliders;
-            t.MP.LodgeVelocityRequirement = Base.MP.LodgeVelocityRequirement;
-            t.MP.DeLodgeVelocityRequirement = Base.MP.DeLodgeVelocityRequirement;
-            t.MP.UsesSweepTesting = Base.MP.UsesSweepTesting;
-            t.MP.UsesSweepDebug = Base.MP.UsesSweepDebug;
-            t.MP.TestCols = Base.MP.TestCols;
+            Target.MP.HighDamageColliders = Base.MP.HighDamageColliders;
+            Target.MP.HighDamageVectors = Base.MP.HighDamageVectors;
+            Target.MP.DoesCyclePosePoints = Base.MP.DoesCyclePosePoints;
+            Target.MP.PosePoints = Base.MP.PosePoints;
+            Target.MP.IsThrownDisposable = Base.MP.IsThrownDisposable;
+            Target.MP.m_isThrownAutoAim = Base.MP.m_isThrownAutoAim;
+            Target.MP.ThrownDetectMask = Base.MP.ThrownDetectMask;
+            Target.MP.StartThrownDisposalTickdownOnSpawn = Base.MP.StartThrownDisposalTickdownOnSpawn;
+            Target.MP.IsLongThrowable = Base.MP.IsLongThrowable;
+            Target.MP.IsThrowableDirInverted = Base.MP.IsThrowableDirInverted;
+            Target.MP.CanNewStab = Base.MP.CanNewStab;
+            Target.MP.BladeLength = Base.MP.BladeLength;
+            Target.MP.MassWhileStabbed = Base.MP.MassWhileStabbed;
+            Target.MP.StabDirection = Base.MP.StabDirection;
+            Target.MP.StabAngularThreshold = Base.MP.StabAngularThreshold;
+            Target.MP.StabColliders = Base.MP.StabColliders;
+            Target.MP.StabVelocityRequirement = Base.MP.StabVelocityRequirement;
+            Target.MP.CanTearOut = Base.MP.CanTearOut;
+            Target.MP.TearOutVelThreshold = Base.MP.TearOutVelThreshold;
+            Target.MP.CanNewLodge = Base.MP.CanNewLodge;
+            Target.MP.LodgeDepth = Base.MP.LodgeDepth;
+            Target.MP.MassWhileLodged = Base.MP.MassWhileLodged;
+            Target.MP.LodgeDirections = Base.MP.LodgeDirections;
+            Target.MP.LodgeColliders = Base.MP.LodgeColliders;
+            Target.MP.LodgeVelocityRequirement = Base.MP.LodgeVelocityRequirement;
+            Target.MP.DeLodgeVelocityRequirement = Base.MP.DeLodgeVelocityRequirement;
+            Target.MP.UsesSweepTesting = Base.MP.UsesSweepTesting;
+            Target.MP.UsesSweepDebug = Base.MP.UsesSweepDebug;
+            Target.MP.TestCols = Base.MP.TestCols;
             // The sweep transforms still belong to Base's hierarchy, not Target's.
-            t.MP.SweepTransformStart = Base.MP.SweepTransformStart;
-            t.MP.SweepTransformEnd = Base.MP.SweepTransformEnd;
-            t.MP.LM_DamageTest = Base.MP.LM_DamageTest;
+            Target.MP.SweepTransformStart = Base.MP.SweepTransformStart;
+            Target.MP.SweepTransformEnd = Base.MP.SweepTransformEnd;
+            Target.MP.LM_DamageTest = Base.MP.LM_DamageTest;
         }
     }
 }

@@ -14,21 +14,21 @@ public class DynamicBonePlaneCollider : DynamicBoneColliderBase
     public override bool Collide(ref Vector3 particlePosition, float particleRadius)
     {
         // Vector3.up is used if m_Direction matches none of the cases.
-        Vector3 vector = Vector3.up;
+        Vector3 normal = Vector3.up;
         switch (this.m_Direction)
         {
             case DynamicBoneColliderBase.Direction.X:
-                vector = base.transform.right;
+                normal = base.transform.right;
                 break;
             case DynamicBoneColliderBase.Direction.Y:
-                vector = base.transform.up;
+                normal = base.transform.up;
                 break;
             case DynamicBoneColliderBase.Direction.Z:
-                vector = base.transform.forward;
+                normal = base.transform.forward;
                 break;
         }
         Vector3 point = base.transform.TransformPoint(this.m_Center);
-        Plane plane = new Plane(vector, point);
+        Plane plane = new Plane(normal, point);
         float distanceToPoint = plane.GetDistanceToPoint(particlePosition);
         // Outside keeps particles on the side the normal points to, and Inside keeps them on the
         // back side. For example, a distance of -0.2 moves the particle 0.2 along the normal, back
@@ -37,13 +37,13 @@ public class DynamicBonePlaneCollider : DynamicBoneColliderBase
         {
             if (distanceToPoint < 0f)
             {
-                particlePosition -= vector * distanceToPoint;
+                particlePosition -= normal * distanceToPoint;
                 return true;
             }
         }
         else if (distanceToPoint > 0f)
         {
-            particlePosition -= vector * distanceToPoint;
+            particlePosition -= normal * distanceToPoint;
             return true;
         }
         return false;
@@ -63,22 +63,22 @@ public class DynamicBonePlaneCollider : DynamicBoneColliderBase
         {
             Gizmos.color = Color.magenta;
         }
-        Vector3 vector = Vector3.up;
+        Vector3 normal = Vector3.up;
         switch (this.m_Direction)
         {
             case DynamicBoneColliderBase.Direction.X:
-                vector = base.transform.right;
+                normal = base.transform.right;
                 break;
             case DynamicBoneColliderBase.Direction.Y:
-                vector = base.transform.up;
+                normal = base.transform.up;
                 break;
             case DynamicBoneColliderBase.Direction.Z:
-                vector = base.transform.forward;
+                normal = base.transform.forward;
                 break;
         }
-        Vector3 vector2 = base.transform.TransformPoint(this.m_Center);
+        Vector3 center = base.transform.TransformPoint(this.m_Center);
         // Draws the normal as a one-unit line from the plane centre: yellow for Outside, magenta
         // for Inside.
-        Gizmos.DrawLine(vector2, vector2 + vector);
+        Gizmos.DrawLine(center, center + normal);
     }
 }

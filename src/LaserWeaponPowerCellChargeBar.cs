@@ -16,12 +16,12 @@ public class LaserWeaponPowerCellChargeBar : MonoBehaviour
     void Update()
     {
         Vector3 localScale = BarCover.localScale;
-        float num1 = Cell.FuelAmountLeft;
+        float fuelLeft = Cell.FuelAmountLeft;
         float MaxCap = Cell.MaximumEnergyCapacity;
-        // Example: fuel 25 of 100 and BarCoverYScaleMax 0.8. num2 = 0.75, so y = 1 - 0.6 = 0.4. A
+        // Example: fuel 25 of 100 and BarCoverYScaleMax 0.8. emptyFraction = 0.75, so y = 1 - 0.6 = 0.4. A
         // full cell gives y = 1, and an empty cell gives 1 - BarCoverYScaleMax.
-        float num2 = 1f - (num1 / MaxCap);
-        localScale.y = 1f - num2 * BarCoverYScaleMax;
+        float emptyFraction = 1f - (fuelLeft / MaxCap);
+        localScale.y = 1f - emptyFraction * BarCoverYScaleMax;
         BarCover.localScale = localScale;
 
         LaserWeapon weap = Cell.FireArm as LaserWeapon;

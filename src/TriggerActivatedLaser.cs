@@ -13,14 +13,14 @@ public class TriggerActivatedLaser : MonoBehaviour
 
     private void Update()
     {
-        FVRViveHand CO = Object.m_hand;
-        if(CO == null)
+        FVRViveHand hand = Object.m_hand;
+        if(hand == null)
         {
             Laser.IsActive = false;
         }
         else
         {
-            if (CO.Input.TriggerFloat >= TriggerFloat && Object.IsAltHeld == false)
+            if (hand.Input.TriggerFloat >= TriggerFloat && Object.IsAltHeld == false)
             {
                 Laser.IsActive = true;
             }

@@ -13,15 +13,15 @@ namespace DalteNo
         {
             // Two gas effects per barrel, muzzle and breach, so with 2 barrels the first 4 entries
             // stay active and the rest are hidden.
-            int c = Weapon.Barrels.Length * 2;
+            int activeCount = Weapon.Barrels.Length * 2;
 
             for (int i = 0; i < Weapon.GasOutEffects.Length; i++)
             {
-                bool active = i < c;
-                var t = Weapon.GasOutEffects[i].PSystem;
-                if (t != null)
+                bool active = i < activeCount;
+                var pSystem = Weapon.GasOutEffects[i].PSystem;
+                if (pSystem != null)
                 {
-                    t.gameObject.SetActive(active);
+                    pSystem.gameObject.SetActive(active);
                 }
             }
         }

@@ -320,9 +320,9 @@ namespace DalteNo
                 {
                     if (this.IsHeld)
                     {
-                        FVRViveHand v = this.m_hand;
+                        FVRViveHand hand = this.m_hand;
                         this.m_hand.ForceSetInteractable(null);
-                        this.EndInteraction(v);
+                        this.EndInteraction(hand);
                     }
 
                     Destroy(this.gameObject);
@@ -466,9 +466,9 @@ namespace DalteNo
 
                 if (this.IsHeld)
                 {
-                    FVRViveHand v = this.m_hand;
+                    FVRViveHand hand = this.m_hand;
                     this.m_hand.ForceSetInteractable(null);
-                    this.EndInteraction(v);
+                    this.EndInteraction(hand);
                 }
                 Destroy(this.gameObject);
             }
@@ -487,17 +487,17 @@ namespace DalteNo
             {
                 if (!hand.IsThisTheRightHand && this.m_isInRightHandMode == true)
                 {
-                    Vector3 vector = this.PoseOverride.up;
-                    Vector3 vector2 = this.PoseOverride.forward;
-                    vector = Vector3.Reflect(vector, transform.right);
-                    vector2 = Vector3.Reflect(vector2, transform.right);
-                    this.PoseOverride.rotation = Quaternion.LookRotation(vector2, vector);
+                    Vector3 up = this.PoseOverride.up;
+                    Vector3 forward = this.PoseOverride.forward;
+                    up = Vector3.Reflect(up, transform.right);
+                    forward = Vector3.Reflect(forward, transform.right);
+                    this.PoseOverride.rotation = Quaternion.LookRotation(forward, up);
 
-                    vector = this.PoseOverride_Touch.up;
-                    vector2 = this.PoseOverride_Touch.forward;
-                    vector = Vector3.Reflect(vector, transform.right);
-                    vector2 = Vector3.Reflect(vector2, transform.right);
-                    this.PoseOverride_Touch.rotation = Quaternion.LookRotation(vector2, vector);
+                    up = this.PoseOverride_Touch.up;
+                    forward = this.PoseOverride_Touch.forward;
+                    up = Vector3.Reflect(up, transform.right);
+                    forward = Vector3.Reflect(forward, transform.right);
+                    this.PoseOverride_Touch.rotation = Quaternion.LookRotation(forward, up);
 
                     this.m_isInRightHandMode = false;
 
@@ -505,17 +505,17 @@ namespace DalteNo
 
                 else if (hand.IsThisTheRightHand && this.m_isInRightHandMode == false)
                 {
-                    Vector3 vector = this.PoseOverride.up;
-                    Vector3 vector2 = this.PoseOverride.forward;
-                    vector = Vector3.Reflect(vector, transform.right);
-                    vector2 = Vector3.Reflect(vector2, transform.right);
-                    this.PoseOverride.rotation = Quaternion.LookRotation(vector2, vector);
+                    Vector3 up = this.PoseOverride.up;
+                    Vector3 forward = this.PoseOverride.forward;
+                    up = Vector3.Reflect(up, transform.right);
+                    forward = Vector3.Reflect(forward, transform.right);
+                    this.PoseOverride.rotation = Quaternion.LookRotation(forward, up);
 
-                    vector = this.PoseOverride_Touch.up;
-                    vector2 = this.PoseOverride_Touch.forward;
-                    vector = Vector3.Reflect(vector, transform.right);
-                    vector2 = Vector3.Reflect(vector2, transform.right);
-                    this.PoseOverride_Touch.rotation = Quaternion.LookRotation(vector2, vector);
+                    up = this.PoseOverride_Touch.up;
+                    forward = this.PoseOverride_Touch.forward;
+                    up = Vector3.Reflect(up, transform.right);
+                    forward = Vector3.Reflect(forward, transform.right);
+                    this.PoseOverride_Touch.rotation = Quaternion.LookRotation(forward, up);
 
                     this.m_isInRightHandMode = true;
                 }

@@ -167,8 +167,7 @@ namespace DalteNo
             // The hand position is taken in the firearm's local space and then clamped, so the
             // target Z never leaves the Back..Forward span. This assumes Back.z <= Forward.z,
             // since Mathf.Clamp expects min <= max.
-            float z = Mathf.Clamp(Chamber.Firearm.transform.InverseTransformPoint(hand.Input.Pos).z, ChamberPoint_Back.localPosition.z, ChamberPoint_Forward.localPosition.z);
-            m_tarZ = z;
+            m_tarZ = Mathf.Clamp(Chamber.Firearm.transform.InverseTransformPoint(hand.Input.Pos).z, ChamberPoint_Back.localPosition.z, ChamberPoint_Forward.localPosition.z);
         }
 
         public override void EndInteraction(FVRViveHand hand)
@@ -247,14 +246,14 @@ namespace DalteNo
                     // but keeps the round.
                     if (m_timeHeld > 0.2f)
                     {
-                        FVRFireArmRound fvrfireArmRound = this.Chamber.EjectRound(ChamberPoint_Back.transform.position, ChamberPoint_Back.forward * 0.10f, Vector3.zero, false);
+                        FVRFireArmRound ejectedRound = this.Chamber.EjectRound(ChamberPoint_Back.transform.position, ChamberPoint_Back.forward * 0.10f, Vector3.zero, false);
                         if (base.IsHeld)
                         {
-                            FVRViveHand hand2 = this.m_hand;
+                            FVRViveHand hand = this.m_hand;
                             // The ejected round is moved straight into the hand that is pulling
                             // the chamber.
-                            hand2.ForceSetInteractable(fvrfireArmRound);
-                            fvrfireArmRound.BeginInteraction(hand2);
+                            hand.ForceSetInteractable(ejectedRound);
+                            ejectedRound.BeginInteraction(hand);
                         }
                     }
                 }
@@ -304,7 +303,6 @@ namespace DalteNo
         void Update()
         {
             FVRFireArmMagazine Mag = Weapon.Magazine;
-            ClosedBoltMagEjectionTrigger MagTrigger = MagGrabTrigger;
 
             if (Mag == null)
                 return;
@@ -314,38 +312,38 @@ namespace DalteNo
             // trigger unchanged.
             if (Mag.IsBeltBox == false)
             {
-                if (MagTrigger.gameObject.activeSelf == false)
+                if (MagGrabTrigger.gameObject.activeSelf == false)
                 {
-                    MagTrigger.gameObject.SetActive(true);
+                    MagGrabTrigger.gameObject.SetActive(true);
                 }
 
-                if (MagTrigger.Transform.localPosition != TriggerPosForMag)
+                if (MagGrabTrigger.Transform.localPosition != TriggerPosForMag)
                 {
-                    MagTrigger.Transform.localPosition = TriggerPosForMag;
+                    MagGrabTrigger.Transform.localPosition = TriggerPosForMag;
                 }
 
-                if (MagTrigger.Transform.localScale != ScaleForMagTrigger)
+                if (MagGrabTrigger.Transform.localScale != ScaleForMagTrigger)
                 {
-                    MagTrigger.Transform.localScale = ScaleForMagTrigger;
+                    MagGrabTrigger.Transform.localScale = ScaleForMagTrigger;
                 }
             }
             else
             {
                 if (Weapon.ConnectedToBox == false)
                 {
-                    if (MagTrigger.gameObject.activeSelf == false)
+                    if (MagGrabTrigger.gameObject.activeSelf == false)
                     {
-                        MagTrigger.gameObject.SetActive(true);
+                        MagGrabTrigger.gameObject.SetActive(true);
                     }
 
-                    if (MagTrigger.Transform.localPosition != TriggerPosForBeltBox)
+                    if (MagGrabTrigger.Transform.localPosition != TriggerPosForBeltBox)
                     {
-                        MagTrigger.Transform.localPosition = TriggerPosForBeltBox;
+                        MagGrabTrigger.Transform.localPosition = TriggerPosForBeltBox;
                     }
 
-                    if (MagTrigger.Transform.localScale != ScaleForBeltBoxTrigger)
+                    if (MagGrabTrigger.Transform.localScale != ScaleForBeltBoxTrigger)
                     {
-                        MagTrigger.Transform.localScale = ScaleForBeltBoxTrigger;
+                        MagGrabTrigger.Transform.localScale = ScaleForBeltBoxTrigger;
                     }
                 }
                 else
@@ -386,10 +384,10 @@ namespace DalteNo
                             Chamber.Fire();
                             Gun.Fire(Chamber, MuzzlePoint, true, 1f);
                             PSys.Emit(1);
-                            bool b = Gun.IsTwoHandStabilized();
-                            bool b2 = Gun.IsForegripStabilized();
-                            bool b3 = Gun.IsShoulderStabilized();
-                            Gun.Recoil(b, b2, b3, null, 1f);
+                            bool isTwoHandStabilized = Gun.IsTwoHandStabilized();
+                            bool isForegripStabilized = Gun.IsForegripStabilized();
+                            bool isShoulderStabilized = Gun.IsShoulderStabilized();
+                            Gun.Recoil(isTwoHandStabilized, isForegripStabilized, isShoulderStabilized, null, 1f);
                             Gun.PlayAudioAsHandling(FireSound, MuzzlePoint.position);
                             Chamber.SetRound(null);
                         }
@@ -477,17 +475,17 @@ namespace DalteNo
 
         public void Update()
         {
-            bool Doit = true;
+            bool isEngineRunning = true;
 
             // The engine idles unless the chamber is empty with the bolt forward. Being held is
             // not required.
             if (Gun.Chamber.IsFull == false && Gun.Bolt.CurPos == ClosedBolt.BoltPos.Forward)
             {
-                Doit = false;
+                isEngineRunning = false;
             }
 
 
-            if (Doit == true)
+            if (isEngineRunning == true)
             {
                 if (IdleSource.isPlaying == false)
                 {
@@ -864,15 +862,15 @@ namespace DalteNo
                         return;
                 }
 
-                FVRFireArmChamber fvrfireArmChamber = this.CommandoChambers[this.CurrentChamber];
-                fvrfireArmChamber.Fire();
-                base.Fire(fvrfireArmChamber, this.GetMuzzle(), true, 1f, -1f);
+                FVRFireArmChamber chamber = this.CommandoChambers[this.CurrentChamber];
+                chamber.Fire();
+                base.Fire(chamber, this.GetMuzzle(), true, 1f, -1f);
                 this.FireMuzzleSmoke();
-                bool stab1 = this.IsTwoHandStabilized();
-                bool stab2 = base.AltGrip != null;
-                bool stab3 = this.IsShoulderStabilized();
-                this.Recoil(stab1, stab2, stab3, null, 1f);
-                base.PlayAudioGunShot(fvrfireArmChamber.GetRound(), GM.CurrentPlayerBody.GetCurrentSoundEnvironment(), 1f);
+                bool isTwoHandStabilized = this.IsTwoHandStabilized();
+                bool isForegripStabilized = base.AltGrip != null;
+                bool isShoulderStabilized = this.IsShoulderStabilized();
+                this.Recoil(isTwoHandStabilized, isForegripStabilized, isShoulderStabilized, null, 1f);
+                base.PlayAudioGunShot(chamber.GetRound(), GM.CurrentPlayerBody.GetCurrentSoundEnvironment(), 1f);
                 if (this.AlsoPlaysSecondFireSound)
                 {
                     SM.PlayCoreSound(FVRPooledAudioType.GunShot, this.SecondFireSound, this.SecondFireSoundPosition.transform.position);
@@ -881,12 +879,12 @@ namespace DalteNo
                 {
                     // With infinite ammo the chamber is marked unspent again after firing. This
                     // keeps IsEmpty false, so the self-destroy path never triggers.
-                    fvrfireArmChamber.IsSpent = false;
-                    fvrfireArmChamber.UpdateProxyDisplay();
+                    chamber.IsSpent = false;
+                    chamber.UpdateProxyDisplay();
                 }
                 else if (this.DeletesCartridgeOnFire)
                 {
-                    fvrfireArmChamber.SetRound(null);
+                    chamber.SetRound(null);
                 }
                 if (this.UseEnableDisablePerChamberSystem)
                 {
@@ -909,12 +907,12 @@ namespace DalteNo
         {
             // Only chamber 0 is reported. An empty or spent chamber 0 returns null even if other
             // chambers are loaded.
-            FVRFireArmChamber t = this.CommandoChambers[0];
-            if (t.IsFull && !t.IsSpent)
+            FVRFireArmChamber firstChamber = this.CommandoChambers[0];
+            if (firstChamber.IsFull && !firstChamber.IsSpent)
             {
                 return new List<FireArmRoundClass>
                 {
-                    t.GetRound().RoundClass
+                    firstChamber.GetRound().RoundClass
                 };
             }
             return null;
@@ -922,13 +920,13 @@ namespace DalteNo
 
         public override void SetLoadedChambers(List<FireArmRoundClass> rounds)
         {
-            foreach (FVRFireArmChamber fvrfireArmChamber in this.CommandoChambers)
+            foreach (FVRFireArmChamber chamber in this.CommandoChambers)
             {
                 // Every chamber is filled with rounds[0], whatever the list length. An empty list
                 // leaves all chambers untouched.
                 if (rounds.Count > 0)
                 {
-                    fvrfireArmChamber.Autochamber(rounds[0]);
+                    chamber.Autochamber(rounds[0]);
                 }
             }
         }
@@ -977,8 +975,8 @@ namespace DalteNo
                                             // Each chamber i comes from display bullet i, clamped
                                             // to the last one when there are more chambers than
                                             // display bullets.
-                                            Transform t = Loader.DisplayBullets[Mathf.Clamp(i, 0, Loader.DisplayBullets.Length - 1)].transform;
-                                            Weapon.CommandoChambers[i].Autochamber(round.LR_Class, t.position, t.rotation);
+                                            Transform displayBullet = Loader.DisplayBullets[Mathf.Clamp(i, 0, Loader.DisplayBullets.Length - 1)].transform;
+                                            Weapon.CommandoChambers[i].Autochamber(round.LR_Class, displayBullet.position, displayBullet.rotation);
                                             Weapon.PlayAudioEvent(FirearmAudioEventType.ShutterClosed);
                                         }
                                     }

@@ -71,17 +71,15 @@ namespace DalteNo
             {
                 // Only the ones digit of the whole seconds left is shown: 25.0 shows 5. A FuseTime
                 // of 12.5 shows 2, 1, 0, 9, ... 0 over 13 one-second steps.
-                int currentTenSeconds = Mathf.FloorToInt(time) % 10;
+                int secondsDigit = Mathf.FloorToInt(time) % 10;
 
-                UnityEngine.UI.Text[] textArray = this.TextPrintouts;
-
-                for (int i = 0; i < textArray.Length; i++)
+                for (int i = 0; i < this.TextPrintouts.Length; i++)
                 {
-                    UnityEngine.UI.Text text = textArray[i];
+                    UnityEngine.UI.Text text = this.TextPrintouts[i];
 
                     if (text != null)
                     {
-                        text.text = currentTenSeconds.ToString();
+                        text.text = secondsDigit.ToString();
                     }
                 }
 
@@ -92,13 +90,12 @@ namespace DalteNo
             }
 
             // Once the countdown ends, every display is forced to "0" before detonation.
-            UnityEngine.UI.Text[] resetTextArray = this.TextPrintouts;
-            for (int j = 0; j < resetTextArray.Length; j++)
+            for (int j = 0; j < this.TextPrintouts.Length; j++)
             {
-                UnityEngine.UI.Text text2 = resetTextArray[j];
-                if (text2 != null)
+                UnityEngine.UI.Text text = this.TextPrintouts[j];
+                if (text != null)
                 {
-                    text2.text = "0";
+                    text.text = "0";
                 }
             }
 

@@ -254,19 +254,19 @@ namespace DalteNo {
 
         public void UpdateAnimatedParts() {
             //MainCapacitor animation.
-            float YScale = YScaleMainSafe.x - YScaleMainSafe.y;
-            float YScale2 = YScaleMainUnsafe.x - YScaleMainUnsafe.y;
+            float mainSafeRange = YScaleMainSafe.x - YScaleMainSafe.y;
+            float mainUnsafeRange = YScaleMainUnsafe.x - YScaleMainUnsafe.y;
             Vector3 scale = MainChargeBars.transform.localScale;
             // The safe and unsafe terms add, so at full unsafe charge the bar shrinks by both
             // ranges.
-            scale.y = 1f - ((ManipulationFactor * YScale) + (ManipulationFactor2 * YScale2));
+            scale.y = 1f - ((ManipulationFactor * mainSafeRange) + (ManipulationFactor2 * mainUnsafeRange));
             MainChargeBars.transform.localScale = scale;
             //OpticBar animation.
-            float YScaleOptic1 = YScaleOptic.x - YScaleOptic.y;
-            float YScaleOptic2 = YScaleOpticUnsafe.x - YScaleOpticUnsafe.y;
-            Vector3 scale2 = OpticChargeBar.transform.localScale;
-            scale2.y = 1f - ((YScaleOptic1 * ManipulationFactor) + (ManipulationFactor2 * YScaleOptic2));
-            OpticChargeBar.transform.localScale = scale2;
+            float opticSafeRange = YScaleOptic.x - YScaleOptic.y;
+            float opticUnsafeRange = YScaleOpticUnsafe.x - YScaleOpticUnsafe.y;
+            Vector3 opticScale = OpticChargeBar.transform.localScale;
+            opticScale.y = 1f - ((opticSafeRange * ManipulationFactor) + (ManipulationFactor2 * opticUnsafeRange));
+            OpticChargeBar.transform.localScale = opticScale;
 
             //Particle effects.
             if(IsChargedToSafe && !ChargedParticles.isPlaying) {

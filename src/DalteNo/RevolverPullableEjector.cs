@@ -67,7 +67,7 @@ namespace DalteNo
             Vector3 closestValidPoint = base.GetClosestValidPoint(this.ForwardPoint.position, this.RearwardPoint.position, this.m_hand.Input.Pos);
             base.transform.position = closestValidPoint;
             this.m_currentHandleZ = base.transform.localPosition.z;
-            float r1 = Mathf.InverseLerp(this.m_boltZ_forward, this.m_boltZ_rear, this.m_currentHandleZ);
+            float pullAmount = Mathf.InverseLerp(this.m_boltZ_forward, this.m_boltZ_rear, this.m_currentHandleZ);
         }
 
         public override void EndInteraction(FVRViveHand hand)

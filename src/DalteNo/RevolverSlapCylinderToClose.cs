@@ -22,14 +22,14 @@ namespace DalteNo
             // IsHeld is checked before Gun.m_hand is used to reach the other hand.
             if(!Gun.isCylinderArmLocked && Gun.IsHeld && !IsClosing)
             {
-                FVRViveHand oh = Gun.m_hand.OtherHand;
+                FVRViveHand otherHand = Gun.m_hand.OtherHand;
 
-                float dist = Vector3.Distance(SlapPoint.position, oh.Input.Pos);
-                float dot = Vector3.Dot(SlapPoint.forward, oh.Input.VelLinearWorld.normalized);
+                float dist = Vector3.Distance(SlapPoint.position, otherHand.Input.Pos);
+                float dot = Vector3.Dot(SlapPoint.forward, otherHand.Input.VelLinearWorld.normalized);
                 // A dot above 0.3 allows hand motion up to about 72 degrees off SlapPoint.forward.
                 if(dist < SlapDistance && dot > 0.3f)
                 {
-                    float mag = oh.Input.VelLinearWorld.magnitude;
+                    float mag = otherHand.Input.VelLinearWorld.magnitude;
 
                     if (mag > Magnitude)
                     {

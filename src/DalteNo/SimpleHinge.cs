@@ -263,24 +263,24 @@ namespace DalteNo
 
             if (HandToRead != null)
             {
-                float num = 0f;
+                float angularVelocity = 0f;
                 switch (HingeAxis)
                 {
                     case FVRPhysicalObject.Axis.X:
                         // Angular velocity is taken in this object's local space, so a flick is
                         // measured about the hinge axis however the weapon is held.
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
+                        angularVelocity = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
                         break;
                     case FVRPhysicalObject.Axis.Y:
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
+                        angularVelocity = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
                         break;
                     case FVRPhysicalObject.Axis.Z:
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
+                        angularVelocity = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
                         break;
                 }
                 // A flick needs more than 15 rad/s about the axis. With OnlyFlicksOpen set, only
                 // the opening direction is honoured.
-                if (num > 15f && this.CanFlick)
+                if (angularVelocity > 15f && this.CanFlick)
                 {
                     if (!IsNegative)
                     {
@@ -294,7 +294,7 @@ namespace DalteNo
                         }
                     }
                 }
-                else if (num < -15f && this.CanFlick)
+                else if (angularVelocity < -15f && this.CanFlick)
                 {
 
                     if(!IsNegative)
@@ -309,12 +309,12 @@ namespace DalteNo
                         Unlatch();
                     }
                 }
-                bool flag = false;
+                bool buttonPressed = false;
                 if (HandToRead.IsInStreamlinedMode && HasInput)
                 {
                     if ((HandToRead.Input.BYButtonDown && ButtonStreamlined == StreamlinedButton.BY) || (HandToRead.Input.AXButtonDown && ButtonStreamlined == StreamlinedButton.AX))
                     {
-                        flag = true;
+                        buttonPressed = true;
                     }
                 }
                 else if (HandToRead.Input.TouchpadDown && HasInput)
@@ -330,7 +330,7 @@ namespace DalteNo
                         }
                     }
                 }
-                if (flag)
+                if (buttonPressed)
                 {
                     ToggleLatchState();
                 }
@@ -359,12 +359,12 @@ namespace DalteNo
             {
                 if(IsSlappable && Gun.IsHeld)
                 {
-                    var FVRViveHand = Gun.m_hand.OtherHand;
-                    float SlapDist = Vector3.Distance(SlapPoint.position, FVRViveHand.Input.Pos);
-                    float SlapVel = Vector3.Dot(SlapPoint.forward, FVRViveHand.Input.VelLinearWorld.normalized);
+                    var otherHand = Gun.m_hand.OtherHand;
+                    float SlapDist = Vector3.Distance(SlapPoint.position, otherHand.Input.Pos);
+                    float SlapVel = Vector3.Dot(SlapPoint.forward, otherHand.Input.VelLinearWorld.normalized);
                     if (SlapDist < SlapDistance && SlapVel > 0.3f)
                     {
-                        float SlapMag = FVRViveHand.Input.VelLinearWorld.magnitude;
+                        float SlapMag = otherHand.Input.VelLinearWorld.magnitude;
                         if(SlapMag> SlapMagnitude)
                         {
                             Latch();
@@ -476,12 +476,12 @@ namespace DalteNo
             {
                 if (Vector3.Angle(Vector3.up, this.transform.forward) < 70)
                 {
-                    foreach(FVRFireArmChamber fvrf in Cmdo.CommandoChambers)
+                    foreach(FVRFireArmChamber chamber in Cmdo.CommandoChambers)
                     {
-                        if (fvrf.IsFull && fvrf.IsSpent)
+                        if (chamber.IsFull && chamber.IsSpent)
                         {
                             Cmdo.PlayAudioEvent(FirearmAudioEventType.AdditionalGrip, 1f);
-                            fvrf.EjectRound(fvrf.transform.position + (fvrf.transform.forward * -0.08f), (fvrf.transform.forward * -0.3f), Vector3.right);
+                            chamber.EjectRound(chamber.transform.position + (chamber.transform.forward * -0.08f), (chamber.transform.forward * -0.3f), Vector3.right);
                         }
                     }
                 }
@@ -531,33 +531,33 @@ namespace DalteNo
             }
         }
 
-        public void SetAnimatedComponent(Transform t, float val, FVRPhysicalObject.InterpStyle interp, FVRPhysicalObject.Axis axis)
+        public void SetAnimatedComponent(Transform part, float val, FVRPhysicalObject.InterpStyle interp, FVRPhysicalObject.Axis axis)
         {
             switch (interp)
             {
                 case FVRPhysicalObject.InterpStyle.Rotation:
                     {
-                        Vector3 zero = Vector3.zero;
+                        Vector3 localEulerAngles = Vector3.zero;
                         switch (axis)
                         {
                             case FVRPhysicalObject.Axis.X:
-                                zero.x = val;
+                                localEulerAngles.x = val;
                                 break;
                             case FVRPhysicalObject.Axis.Y:
-                                zero.y = val;
+                                localEulerAngles.y = val;
                                 break;
                             case FVRPhysicalObject.Axis.Z:
-                                zero.z = val;
+                                localEulerAngles.z = val;
                                 break;
                         }
                         // Rotation mode overwrites the whole local Euler vector and zeroes the
                         // other two axes. Translate mode keeps them.
-                        t.localEulerAngles = zero;
+                        part.localEulerAngles = localEulerAngles;
                         break;
                     }
                 case FVRPhysicalObject.InterpStyle.Translate:
                     {
-                        Vector3 localPosition = t.localPosition;
+                        Vector3 localPosition = part.localPosition;
                         switch (axis)
                         {
                             case FVRPhysicalObject.Axis.X:
@@ -570,7 +570,7 @@ namespace DalteNo
                                 localPosition.z = val;
                                 break;
                         }
-                        t.localPosition = localPosition;
+                        part.localPosition = localPosition;
                         break;
                     }
             }

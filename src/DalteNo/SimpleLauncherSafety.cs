@@ -23,8 +23,8 @@ namespace DalteNo
         {
             if (Launcher.m_hand != null)
             {
-                FVRViveHand m_hand = Launcher.m_hand;
-                if ((m_hand.IsInStreamlinedMode && m_hand.Input.BYButtonDown) || (!m_hand.IsInStreamlinedMode && m_hand.Input.TouchpadDown && m_hand.Input.TouchpadAxes.magnitude > 0.2f && Vector2.Angle(m_hand.Input.TouchpadAxes, Vector2.left) <= 45f))
+                FVRViveHand hand = Launcher.m_hand;
+                if ((hand.IsInStreamlinedMode && hand.Input.BYButtonDown) || (!hand.IsInStreamlinedMode && hand.Input.TouchpadDown && hand.Input.TouchpadAxes.magnitude > 0.2f && Vector2.Angle(hand.Input.TouchpadAxes, Vector2.left) <= 45f))
                 {
                     // Input is ignored while the launcher is held by its alternate grip.
                     if (Launcher.IsAltHeld)
@@ -36,7 +36,7 @@ namespace DalteNo
                  
                 // Trigger pull from 0 to 1 blends the trigger model between its forward and
                 // rearward values.
-                Launcher.SetAnimatedComponent(Trigger, Mathf.Lerp(Trigger_ForwardValue, Trigger_RearwardValue, m_hand.Input.TriggerFloat), TriggerInterpStyle, TriggerAxis);
+                Launcher.SetAnimatedComponent(Trigger, Mathf.Lerp(Trigger_ForwardValue, Trigger_RearwardValue, hand.Input.TriggerFloat), TriggerInterpStyle, TriggerAxis);
             }
         }
 

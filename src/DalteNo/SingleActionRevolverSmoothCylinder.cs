@@ -40,8 +40,7 @@ namespace DalteNo
         private float NormalizeAngle(float angle)
         {
             // Maps any angle into the range -180 to 180. For example, 350 becomes -10.
-            angle = Mathf.Repeat(angle + 180f, 360f) - 180f;
-            return angle;
+            return Mathf.Repeat(angle + 180f, 360f) - 180f;
         }
     }
 }

@@ -38,30 +38,30 @@ namespace DalteNo
                 }
                 if(Bolt.IsHeld || Bolt.m_currentBoltRot > 0f)
                 {
-                    foreach (StAX3Part fvaPart in Parts)
+                    foreach (StAX3Part part in Parts)
                     {
-                        if (fvaPart == null)
+                        if (part == null)
                         {
                             // The first null entry ends the pose update, so any parts after it are
                             // skipped.
                             break;
                         }
-                        if (fvaPart.IsRotate)
-                            fvaPart.Part.localEulerAngles = fvaPart.EndPose;
-                        if (!fvaPart.IsRotate)
-                            fvaPart.Part.localPosition = fvaPart.EndPose;
+                        if (part.IsRotate)
+                            part.Part.localEulerAngles = part.EndPose;
+                        if (!part.IsRotate)
+                            part.Part.localPosition = part.EndPose;
                     }
                 }
                 else
                 {
-                    foreach (StAX3Part fvaPart in Parts)
+                    foreach (StAX3Part part in Parts)
                     {
-                        if (fvaPart == null)
+                        if (part == null)
                             break;
-                        if (fvaPart.IsRotate)
-                            fvaPart.Part.localEulerAngles = fvaPart.StartPose;
-                        if (!fvaPart.IsRotate)
-                            fvaPart.Part.localPosition = fvaPart.StartPose;
+                        if (part.IsRotate)
+                            part.Part.localEulerAngles = part.StartPose;
+                        if (!part.IsRotate)
+                            part.Part.localPosition = part.StartPose;
                     }
 
                     if(EjectMagWhenBoltLocksOpen)

@@ -32,8 +32,8 @@ namespace DalteNo
             eulers[(int)this.DirectionOfSpin] = this.SpinRate;
             // Rotation is degrees per FixedUpdate, so the rate is tied to the physics timestep.
             this.SpinnyThing.transform.Rotate(eulers);
-            bool flag = this.Turret.m_state == AutoMeater.AutoMeaterState.Firing || this.Turret.m_state == AutoMeater.AutoMeaterState.FiringTargetAcquired;
-            if (flag)
+            bool isFiring = this.Turret.m_state == AutoMeater.AutoMeaterState.Firing || this.Turret.m_state == AutoMeater.AutoMeaterState.FiringTargetAcquired;
+            if (isFiring)
             {
                 this.SpinRate = this.FiringSpinRate;
                 // Comparing against the last state plays or stops the sound only on the
